@@ -43,7 +43,7 @@ namespace TEA
                 GamePadState gamepad = GamePad.GetState(pIndex);
 
                 //KEYBOARD & CONTROLLER CONTROLS
-                if (current_state == GameState.Menu && menu.current_state == Menu.MenuState.Menu && menu.timer == 0)
+                if (current_state == GameState.Menu && menu.current_state == Menu.MenuState.Hub && menu.timer == 0)
                 { if (Keyboard.GetState().IsKeyDown(Keys.Back) || gamepad.Buttons.B == ButtonState.Pressed)
                         current_state = GameState.Explore; }
                 if (current_state == GameState.Shop)

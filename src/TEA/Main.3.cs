@@ -151,7 +151,7 @@ namespace TEA
 
             if (current_state == GameState.MiniGame)
             {
-                if (currentGame == MiniGame.StarShip)
+                if (currentGame == CurrentGame.StarShip)
                 {
                     // The mini game draws its own 3D scene before the score and hit-point text go
                     // on top.

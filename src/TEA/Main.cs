@@ -126,6 +126,9 @@ namespace TEA
            storagePath = "StarCross";
 
             graphics = new GraphicsDeviceManager(this);
+            deviceManager = new StorageDeviceManager();
+            deviceManager.DeviceDisconnected += DeviceDisconnected;
+            deviceManager.DeviceSelectorCanceled += DeviceSelectorCanceled;
             screenSize = new Rectangle(0, 0, 640, 480);
 
             // A separate content manager for battle assets, so they can be unloaded without

@@ -32,7 +32,7 @@ namespace TEA
         /// Builds an item or equip shop; type 2 must use the quest constructor instead, and any
         /// other type builds neither list.
         /// </summary>
-        public Shop(int type, string[] supplies)
+        public Shop(int type, params string[] supplies)
         {
             sell_type = type;
             timer = 300;
@@ -61,7 +61,7 @@ namespace TEA
         /// Builds the guild board and adds each quest handle to main_quests only if no quest there
         /// already has that name, so saved progress is kept and repeated loads add no duplicates.
         /// </summary>
-        public Shop(ref List<Quest> main_quests, string[] supplies)
+        public Shop(ref List<Quest> main_quests, params string[] supplies)
         {
             sell_type = 2; // uses the Guild constructor
             timer = 300;
