@@ -56,7 +56,7 @@ namespace TEA
 			device.RenderState.ReferenceAlpha = 0;
 
             //Title Screen Material
-            if (current_state == GameState.Title)
+            if (current_state == GameState.Start)
             {
                 batch.Begin();
                 font.Draw(batch, font.large, "Press Space", new Vector2(224, 256));
@@ -91,7 +91,7 @@ namespace TEA
                 batch.End();
             }
             
-            // Title has two blocks: the prompt above and the title menu here, drawn after it.
+            // The Start screen's prompt is drawn above; the title menu is drawn here.
             if (current_state == GameState.Title)
             {
                 batch.Begin();
