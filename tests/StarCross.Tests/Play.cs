@@ -15,14 +15,54 @@ namespace StarCross.Tests
         public string unread;
         public string home;
 
-        public Play(string keys, string home = null)
+        // Walking rolls no encounter unless a test's dice say so.
+        public class Dice : Random
         {
+            int roll;
+            public Dice(int roll) { this.roll = roll; }
+            public override int Next(int maxValue) { return roll; }
+        }
+
+        // Hands the script on a line at a time; before the first line (the first frame has run)
+        // and at each line "# <name>" it calls the test's step of that name.
+        class Script : StringReader
+        {
+            Play play;
+            bool started;
+            public Script(Play play, string keys) : base(keys) { this.play = play; }
+            public override string ReadLine()
+            {
+                if (!started)
+                {
+                    started = true;
+                    play.Step("start");
+                }
+                string line = base.ReadLine();
+                if (line != null && line.StartsWith("# "))
+                    play.Step(line.Substring(2));
+                return line;
+            }
+        }
+
+        Action<string, Main> steps;
+
+        void Step(string name)
+        {
+            if (name == "start")
+                game.players[0].random_encounter = new Dice(0);
+            if (steps != null)
+                steps(name, game);
+        }
+
+        public Play(string keys, string home = null, Action<string, Main> steps = null)
+        {
+            this.steps = steps;
             this.home = home ?? Directory.CreateTempSubdirectory().FullName;
             Environment.SetEnvironmentVariable("HOME", this.home);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             TextReader input = Console.In;
             TextWriter screen = Console.Out;
-            StringReader script = new StringReader(keys);
+            StringReader script = new Script(this, keys);
             StringWriter text = new StringWriter();
             Console.SetIn(script);
             Console.SetOut(text);
@@ -41,6 +81,15 @@ namespace StarCross.Tests
             output = text.ToString();
             unread = script.ReadToEnd();
         }
+
+        // A field of the game that it keeps to itself, such as its map.
+        public T Get<T>(string field)
+        {
+            return (T)typeof(Main).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(game);
+        }
+
+        // Begin Story, the prologue skipped, the Start dialogue paged through.
+        public const string NewGame = "Space\nEnter\nBack\nwait 5\nEnter\nEnter\n";
 
         // The frames' text after the first line that holds marker.
         public string After(string marker)
