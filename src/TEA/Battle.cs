@@ -411,9 +411,7 @@ namespace TEA
                     {
                         if (enemy_turn_timer[enemy.party_slot] < max_turn_timer)
                         {
-                            // The portion term multiplies movement_speed, not move_speed as the
-                            // other two terms do.
-                            enemy_turn_timer[enemy.party_slot] += (enemy.move_speed + enemy.bonusMove + enemy.movement_speed * enemy.portionMove);
+                            enemy_turn_timer[enemy.party_slot] += (enemy.move_speed + enemy.bonusMove + enemy.move_speed * enemy.portionMove);
                         }
                         if (enemy_turn_timer[enemy.party_slot] >= max_turn_timer)
                         {

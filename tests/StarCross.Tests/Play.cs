@@ -37,7 +37,7 @@ namespace StarCross.Tests
                     started = true;
                     play.Step("start");
                 }
-                string line = base.ReadLine();
+                string line = play.more.Count > 0 ? play.more.Dequeue() : base.ReadLine();
                 if (line != null && line.StartsWith("# "))
                     play.Step(line.Substring(2));
                 return line;
@@ -45,6 +45,16 @@ namespace StarCross.Tests
         }
 
         Action<string, Main> steps;
+        System.Collections.Generic.Queue<string> more = new System.Collections.Generic.Queue<string>();
+
+        // The play running now; a step may put lines before the rest of the script.
+        public static Play current;
+
+        public void Then(string lines)
+        {
+            foreach (string line in lines.TrimEnd('\n').Split('\n'))
+                more.Enqueue(line);
+        }
 
         void Step(string name)
         {
@@ -57,6 +67,7 @@ namespace StarCross.Tests
         public Play(string keys, string home = null, Action<string, Main> steps = null)
         {
             this.steps = steps;
+            current = this;
             this.home = home ?? Directory.CreateTempSubdirectory().FullName;
             Environment.SetEnvironmentVariable("HOME", this.home);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
