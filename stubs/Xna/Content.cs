@@ -43,14 +43,14 @@ namespace Microsoft.Xna.Framework.Content
                         Model model = new Model();
                         string readerName = reader.ReadString();
                         Type readerType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(readerName, false)).First(t => t != null);
-                        model.Tag = ((ContentTypeReader)Activator.CreateInstance(readerType, true)).ReadAsset(reader);
+                        model.Tag = ReadWith(readerType, reader);
                         asset = model;
                     }
                     else if ((asset = ContentReader.Blank(typeof(T))) == null)
                     {
                         // The game's own reader of T stands in the assembly that holds T.
                         Type readerType = typeof(T).Assembly.GetTypes().First(t => !t.IsAbstract && typeof(ContentTypeReader<T>).IsAssignableFrom(t));
-                        asset = ((ContentTypeReader)Activator.CreateInstance(readerType, true)).ReadAsset(reader);
+                        asset = ReadWith(readerType, reader);
                     }
                 }
             }
@@ -60,6 +60,11 @@ namespace Microsoft.Xna.Framework.Content
             }
             loaded[assetName] = asset;
             return (T)asset;
+        }
+
+        static object ReadWith(Type readerType, ContentReader reader)
+        {
+            return ((ContentTypeReader)Activator.CreateInstance(readerType, true)).ReadAsset(reader);
         }
 
         public void Unload() { loaded.Clear(); }

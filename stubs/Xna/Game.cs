@@ -23,7 +23,6 @@ namespace Microsoft.Xna.Framework
     public class Game : IDisposable
     {
         internal GraphicsDeviceManager graphics_manager;
-        internal GameServiceContainer services = new GameServiceContainer();
         bool exiting;
         int frame;
         string last_text;
@@ -34,7 +33,7 @@ namespace Microsoft.Xna.Framework
 
         public Game()
         {
-            Content = new ContentManager(services);
+            Content = new ContentManager(new GameServiceContainer());
             Window = new GameWindow();
         }
 

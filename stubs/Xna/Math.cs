@@ -32,24 +32,12 @@ namespace Microsoft.Xna.Framework
                                v.X * m.M13 + v.Y * m.M23 + v.Z * m.M33 + m.M43);
         }
 
-        static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
-        static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
-        static Vector3 Normalize(Vector3 v)
+        internal static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X); }
+        internal static float Dot(Vector3 a, Vector3 b) { return a.X * b.X + a.Y * b.Y + a.Z * b.Z; }
+        internal static Vector3 Normalize(Vector3 v)
         {
             float length = (float)Math.Sqrt(Dot(v, v));
             return length == 0 ? v : new Vector3(v.X / length, v.Y / length, v.Z / length);
-        }
-
-        internal static Matrix LookAt(Vector3 eye, Vector3 target, Vector3 up)
-        {
-            Vector3 z = Normalize(eye - target);
-            Vector3 x = Normalize(Cross(up, z));
-            Vector3 y = Cross(z, x);
-            Matrix m = Matrix.Identity;
-            m.M11 = x.X; m.M21 = x.Y; m.M31 = x.Z; m.M41 = -Dot(x, eye);
-            m.M12 = y.X; m.M22 = y.Y; m.M32 = y.Z; m.M42 = -Dot(y, eye);
-            m.M13 = z.X; m.M23 = z.Y; m.M33 = z.Z; m.M43 = -Dot(z, eye);
-            return m;
         }
     }
 
@@ -92,7 +80,14 @@ namespace Microsoft.Xna.Framework
 
         public static Matrix CreateLookAt(Vector3 cameraPosition, Vector3 cameraTarget, Vector3 cameraUpVector)
         {
-            return Vector3.LookAt(cameraPosition, cameraTarget, cameraUpVector);
+            Vector3 z = Vector3.Normalize(cameraPosition - cameraTarget);
+            Vector3 x = Vector3.Normalize(Vector3.Cross(cameraUpVector, z));
+            Vector3 y = Vector3.Cross(z, x);
+            Matrix m = Identity;
+            m.M11 = x.X; m.M21 = x.Y; m.M31 = x.Z; m.M41 = -Vector3.Dot(x, cameraPosition);
+            m.M12 = y.X; m.M22 = y.Y; m.M32 = y.Z; m.M42 = -Vector3.Dot(y, cameraPosition);
+            m.M13 = z.X; m.M23 = z.Y; m.M33 = z.Z; m.M43 = -Vector3.Dot(z, cameraPosition);
+            return m;
         }
 
         public static Matrix CreatePerspectiveFieldOfView(float fieldOfView, float aspectRatio, float nearPlaneDistance, float farPlaneDistance)
