@@ -7,11 +7,6 @@ namespace StarCross.Tests
 {
     public class ExploreTests
     {
-        static int Owned(Play play, string item)
-        {
-            return play.game.items.Find(i => i.name == item).quantity;
-        }
-
         [Fact]
         public void BeginStoryPlaysThePrologueThenTheStartDialogueOnTheFirstMap()
         {
@@ -55,17 +50,12 @@ namespace StarCross.Tests
         {
             List<string> maps = new List<string>();
             Play play = new Play(Play.NewGame + "W 30\nwait 60\nEnter\n# there\nA 60\nwait 60\nEnter\n",
-                steps: (step, game) => { if (step == "there") maps.Add(play_map(game)); });
+                steps: (step, game) => { if (step == "there") maps.Add(Play.current.Get<Map>("map").name); });
 
             Assert.Equal("MountainForest_SunlitPath", maps[0]);
             Assert.Equal("MountainForest_Start", play.Get<Map>("map").name);
             Assert.Equal(256, play.game.players[0].pos.Z);
             Assert.InRange(play.game.players[0].pos.X, 150, 160);
-        }
-
-        static string play_map(Main game)
-        {
-            return ((Map)typeof(Main).GetField("map", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(game)).name;
         }
 
         [Fact]
@@ -74,7 +64,7 @@ namespace StarCross.Tests
             Play play = new Play(Play.NewGame + "D 40\nEnter\nEnter\nA 40\nD 40\nEnter\nEnter\n");
 
             Assert.Single(play.output.Split("Found 2 Herbal Leaf.")[1..]);
-            Assert.Equal(5, Owned(play, "Herbal Leaf"));
+            Assert.Equal(5, play.game.items.Find(i => i.name == "Herbal Leaf").quantity);
             Assert.Equal(1, play.Get<int[]>("event_handle")[1]);
         }
 
