@@ -356,12 +356,12 @@ namespace TEA
                 if (current_state == GameState.Selling)
                 {
                     font.Draw(batch, font.medium, "SELL", new Vector2(32, 32));
-                    if (main_items.Count > 0 && pos.Y < main_items.Count)
-                        font.Draw(batch, font.medium, main_items[(int)pos.Y].description ?? "", new Vector2(96, 32));
-
                     // Filters again with the same rule Update uses so the drawn rows match the
                     // selling indices.
                     main_items = main_items.FindAll(i1 => i1.quantity > 0 && !i1.key_item);
+                    if (main_items.Count > 0 && pos.Y < main_items.Count)
+                        font.Draw(batch, font.medium, main_items[(int)pos.Y].description ?? "", new Vector2(96, 32));
+
                     for (int x = spot; x <= spot + 10; x++)
                     {
                         if (x < main_items.Count)

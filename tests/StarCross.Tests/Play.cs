@@ -60,6 +60,9 @@ namespace StarCross.Tests
         {
             if (name == "start")
                 game.players[0].random_encounter = new Dice(0);
+            // One map load in five shows a load screen; Enter, a second after, dismisses it.
+            if (name == "loaded" && game.current_state == Main.GameState.Load)
+                Then("Enter\n");
             if (steps != null)
                 steps(name, game);
         }
@@ -98,6 +101,26 @@ namespace StarCross.Tests
         {
             return (T)typeof(Main).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(game);
         }
+
+        // A hand-made saved game in slot 0 of a new home: Saves/Base with the files of Saves/<name>
+        // over it (the map and where the party stands), and the story flags given as flag, value.
+        public static string Saved(string name, params int[] flags)
+        {
+            string home = Directory.CreateTempSubdirectory().FullName;
+            string slot = Path.Combine(home, "SavedGames", "StarCross", "Data", "SavedGames");
+            Directory.CreateDirectory(slot);
+            foreach (string dir in new[] { "Base", name })
+                foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Saves", dir)))
+                    File.Copy(file, Path.Combine(slot, Path.GetFileName(file)), true);
+            string[] events = File.ReadAllLines(Path.Combine(slot, "events_0.tea"));
+            for (int i = 0; i < flags.Length; i += 2)
+                events[9 + flags[i]] = flags[i + 1].ToString();
+            File.WriteAllLines(Path.Combine(slot, "events_0.tea"), events);
+            return home;
+        }
+
+        // Resume Story from slot 0; "# loaded" names the step once it has loaded.
+        public const string Resume = "Space\nDown\nEnter\nEnter\nwait 60\n# loaded\n";
 
         // Begin Story, the prologue skipped, the Start dialogue paged through.
         public const string NewGame = "Space\nEnter\nBack\nwait 5\nEnter\nEnter\n";
