@@ -142,16 +142,6 @@ namespace TEA
                 if (Keyboard.GetState().IsKeyDown(Keys.Delete))
                     this.Exit();
 
-                //END GAME
-                try
-                {
-                    // When the star-ship minigame reaches its GameOver state, the whole game
-                    // exits. Any exception from this check is swallowed.
-                    if (miniGameStarShip != null && miniGameStarShip.gameState == MiniGameStarShip.GameState.GameOver)
-                        this.Exit();
-                }
-                catch { }
-
                 
                 //SCREEN TOGGLE
                 screenTimer -= (int)gametime.ElapsedGameTime.Milliseconds;
