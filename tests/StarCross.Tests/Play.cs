@@ -60,9 +60,14 @@ namespace StarCross.Tests
         {
             if (name == "start")
                 game.players[0].random_encounter = new Dice(0);
-            // One map load in five shows a load screen; Enter, a second after, dismisses it.
-            if (name == "loaded" && game.current_state == Main.GameState.Load)
-                Then("Enter\n");
+            // One map load in five shows a load screen; Enter, a second after, dismisses it. A
+            // loaded party walks with no encounters too.
+            if (name == "loaded")
+            {
+                game.players[0].random_encounter = new Dice(0);
+                if (game.current_state == Main.GameState.Load)
+                    Then("Enter\n");
+            }
             if (steps != null)
                 steps(name, game);
         }
