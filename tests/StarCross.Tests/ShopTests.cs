@@ -71,6 +71,16 @@ namespace StarCross.Tests
         }
 
         [Fact]
+        public void TheWeaponShopBuysGearBack()
+        {
+            Play play = Talk("WeaponShop", "Right\nEnter\n", game => game.equips.Find(e => e.name == "Leather Coat").quantity = 1);
+
+            Assert.Contains("SELL\nAn armor\nLeather Coat\nOwned: 1\nRiel Gevant\nPrice: 30", play.output);
+            Assert.Equal(0, play.game.equips.Find(e => e.name == "Leather Coat").quantity);
+            Assert.Equal(180, play.Get<Menu>("menu").gold);
+        }
+
+        [Fact]
         public void TurningInAQuestTradesItsItemsForTheRewardAndRaisesTheRankOnce()
         {
             List<int> rank = new List<int>();
