@@ -13,7 +13,7 @@ namespace StarCross.Tests
 
         // The first boss: SunlitPath, EveningPath, then QuietLake's scene pages on to the battle;
         // a load screen on the way is dismissed first.
-        const string Boss = Play.NewGame + "W 30\nwait 60\nEnter\nD 120\nwait 60\nEnter\nD 70\nwait 60\n# lake\nEnter\n# turn\n";
+        const string Boss = Play.NewGame + "W 30\nwait 60\nEnter\nD 120\nwait 60\nEnter\nD 70\n" + Play.Arrive + "Enter\n# turn\n";
 
         static Play Fight(string keys, Action<string, Main> steps = null, string from = Encounter)
         {
@@ -23,8 +23,6 @@ namespace StarCross.Tests
                     game.players[0].random_encounter = new Play.Dice(15);
                 if (step == "battle")
                     game.players[0].random_encounter = new Play.Dice(0);
-                if (step == "lake" && game.current_state == Main.GameState.Load)
-                    Play.current.Then("Enter\nwait 60\n");
                 // Waits for the member's turn, with the battle menu open, then for the turn's
                 // 300 ms before keys are read.
                 Battle battle = Play.current.Get<Battle>("battle");

@@ -10,7 +10,7 @@ namespace StarCross.Tests
     {
         // From the hand-made save on EscapeTrail: talking to Priar plays "On The Run", "That" takes
         // the party to the cockpit, "Maiden Voyage" starts the stage and its scene is paged on.
-        const string Flight = Play.Resume + "Enter\nEnter\nEnter\nwait 60\n# loaded\nEnter\nEnter\n# flying\n";
+        const string Flight = Play.Resume + "Enter\nEnter\nEnter\n" + Play.Arrive + "Enter\nEnter\n# flying\n";
 
         // The stage at "# flying", cleared of foes and spawning no more, then the test's steps.
         static Play Fly(string keys, Action<string, MiniGameStarShip, Main> steps = null)

@@ -58,16 +58,12 @@ namespace StarCross.Tests
 
         void Step(string name)
         {
-            if (name == "start")
+            // The party walks with no encounters, from the start and again once a game has loaded.
+            if (name == "start" || name == "loaded")
                 game.players[0].random_encounter = new Dice(0);
-            // One map load in five shows a load screen; Enter, a second after, dismisses it. A
-            // loaded party walks with no encounters too.
-            if (name == "loaded")
-            {
-                game.players[0].random_encounter = new Dice(0);
-                if (game.current_state == Main.GameState.Load)
-                    Then("Enter\n");
-            }
+            // One map load in five shows a load screen; Enter, a second after, dismisses it.
+            if (name == "loaded" && game.current_state == Main.GameState.Load)
+                Then("Enter\n");
             if (steps != null)
                 steps(name, game);
         }
@@ -124,8 +120,11 @@ namespace StarCross.Tests
             return home;
         }
 
-        // Resume Story from slot 0; "# loaded" names the step once it has loaded.
-        public const string Resume = "Space\nDown\nEnter\nEnter\nwait 60\n# loaded\n";
+        // After a map change: a second's wait, and a load screen dismissed if one shows.
+        public const string Arrive = "wait 60\n# loaded\n";
+
+        // Resume Story from slot 0, then its arrival.
+        public const string Resume = "Space\nDown\nEnter\nEnter\n" + Arrive;
 
         // Begin Story, the prologue skipped, the Start dialogue paged through.
         public const string NewGame = "Space\nEnter\nBack\nwait 5\nEnter\nEnter\n";

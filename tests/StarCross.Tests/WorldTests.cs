@@ -8,9 +8,6 @@ namespace StarCross.Tests
 {
     public class WorldTests
     {
-        // After a map change: a second's wait, and a load screen dismissed if one shows.
-        const string Arrive = "wait 60\n# loaded\n";
-
         static Play Run(string save, string keys, System.Action<string, Main> steps = null, params int[] flags)
         {
             return new Play(Play.Resume + keys, Play.Saved(save, flags), steps);
@@ -50,7 +47,7 @@ namespace StarCross.Tests
         [Fact]
         public void TheElevatorListsTheRoomsReachedAndEnterLoadsOneOfTheFirstBand()
         {
-            Play play = Run("Abyss", "Enter\nDown\nEnter\n" + Arrive, null, 91, 2);
+            Play play = Run("Abyss", "Enter\nDown\nEnter\n" + Play.Arrive, null, 91, 2);
 
             Assert.Contains("--The Endless Abyss Holo-Field--\nRoom -- 1\nRoom -- 2\nRoom -- 3\n", play.output);
             Assert.StartsWith("EndlessAbyss_Avia00", play.Get<Map>("map").name);
@@ -63,7 +60,7 @@ namespace StarCross.Tests
         public void ARoomsExitLeadsDeeperAndEscInTheMenuLeavesForTheLandingSite()
         {
             List<int> rooms = new List<int>();
-            Play play = Run("Abyss", "Enter\nEnter\n" + Arrive + "D 50\n" + Arrive + "D 50\n" + Arrive + "# room\nM\nEscape\n", (step, game) =>
+            Play play = Run("Abyss", "Enter\nEnter\n" + Play.Arrive + "D 50\n" + Play.Arrive + "D 50\n" + Play.Arrive + "# room\nM\nEscape\n", (step, game) =>
             {
                 if (step == "room")
                     rooms.Add(Play.current.Get<int[]>("event_handle")[89]);
@@ -80,7 +77,7 @@ namespace StarCross.Tests
         [Fact]
         public void HesBackRunsTheEndCreditsThenTheEndAndEscReturnsToTheStart()
         {
-            Play play = Run("Craig", "D 20\n" + Arrive + "Enter\n# credits\nBack\nwait 30\nEnter\n# finish\nEscape\n", (step, game) =>
+            Play play = Run("Craig", "D 20\n" + Play.Arrive + "Enter\n# credits\nBack\nwait 30\nEnter\n# finish\nEscape\n", (step, game) =>
             {
                 if (step == "credits")
                     Assert.Equal(Main.GameState.Credits, game.current_state);
