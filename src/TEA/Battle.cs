@@ -923,8 +923,8 @@ namespace TEA
                                 }
                             }
                     // This loop runs at most once, because give_rewards_done is set at its end.
-                    // give_exp_done stops experience from being added again when rewards are
-                    // reopened to show more levels.
+                    // give_exp_done stops experience, drops and currency from being given again
+                    // when rewards are reopened to show more levels.
                     while (give_rewards_done == false)
                     {
                         foreach (Player player in players)
@@ -945,7 +945,7 @@ namespace TEA
                         Random rand = new Random();
                         foreach (Enemy enemy in enemies)
                             {
-                                if (enemy.reward_item != null && enemy.reward_item != "")
+                                if (give_exp_done == false && enemy.reward_item != null && enemy.reward_item != "")
                                 {
                                     // Each enemy with a reward_item drops it with chance 26 in
                                     // 100, since the values 0..25 pass.
@@ -957,7 +957,8 @@ namespace TEA
                                     }
                                 }
                             }
-                            menu.gold += total_gold;
+                            if (give_exp_done == false)
+                                menu.gold += total_gold;
                             give_rewards_done = true;
                     }
                     give_exp_done = true;

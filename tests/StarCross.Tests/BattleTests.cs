@@ -198,6 +198,31 @@ namespace StarCross.Tests
         }
 
         [Fact]
+        public void AVictoryOfTwoLevelsGivesTheCurrencyOnce()
+        {
+            int gold = 0, before = 0, pages = 0;
+            Play play = Fight("# battle\nEnter\nEnter\nwait 70\n# pages\n", (step, game) =>
+            {
+                if (step == "battle")
+                {
+                    game.enemies.ForEach(e => { e.hp = 0; e.bad_status = "KO"; gold += e.reward_gold; });
+                    game.enemies[0].hp = 1;
+                    game.enemies[0].bad_status = "";
+                    // Past the first threshold (20) and the second (42).
+                    game.players[0].current_experience = 43;
+                    before = Play.current.Get<Menu>("menu").gold;
+                }
+                // A results page a level, each confirmed.
+                if (step == "pages" && game.current_state == Main.GameState.Battle && pages++ < 10)
+                    Play.current.Then("Enter\n# pages\n");
+            });
+
+            Assert.Equal(3, play.game.players[0].level);
+            Assert.Contains("Currency... " + gold + "\n", play.output);
+            Assert.Equal(before + gold, play.Get<Menu>("menu").gold);
+        }
+
+        [Fact]
         public void DefeatShowsGameOverAndEscReturnsToTheStart()
         {
             Play play = Fight("# battle\nDown\nDown\nDown\nDown\nEnter\nwait 200\n# over\nEscape\n", (step, game) =>
