@@ -306,8 +306,8 @@ namespace TEA
                         }
                         // When the gauge fills, hp and mp modifiers from statuses are applied once
                         // as a per-turn effect. For example, max_hp 200 with portionHp -0.1 and
-                        // bonusHp 0 takes 20 hp. That player is then set to KO if hp drops below
-                        // zero.
+                        // bonusHp 0 takes 20 hp. That player is then set to KO if hp drops to zero
+                        // or below.
                         if (player_turn_timer[player.party_slot] >= max_turn_timer)
                         {
                             // damage_header holds the last number shown on screen. The hp change
@@ -316,9 +316,7 @@ namespace TEA
                             damage_header = 0;
                             player.hp += (player.bonusHp+(int)(player.max_hp * player.portionHp));
                             damage_header = (player.bonusHp + (int)(player.max_hp * player.portionHp));
-                            // The KO check is strict, so a player left at exactly 0 hp is not
-                            // marked KO here.
-                            if (player.hp < 0)
+                            if (player.hp <= 0)
                             {
                                 player.hp = 0;
                                 player.bad_status = "KO";
@@ -418,7 +416,7 @@ namespace TEA
                             damage_header = 0;
                             enemy.hp += (enemy.bonusHp + (int)(enemy.max_hp * enemy.portionHp));
                             damage_header = (enemy.bonusHp + (int)(enemy.max_hp * enemy.portionHp));
-                            if (enemy.hp < 0)
+                            if (enemy.hp <= 0)
                             {
                                 enemy.hp = 0;
                                 enemy.bad_status = "KO";
@@ -509,7 +507,7 @@ namespace TEA
                         // The cursor moves one step per 150 ms cooldown. Down is clamped to the
                         // current menu. The main menu has 0..5 (Attack, Items, Melee, Chakra,
                         // Guard, Run), target_select has rows 0 for enemies and 1 for the party,
-                        // and list menus stop at their last entry. An empty list clamps to -1.
+                        // and list menus stop at their last entry. An empty list keeps it at 0.
                         pos[layer].Y++;
                         timer = 150;
                         if (battle_menu_state == MenuState.main && pos[layer].Y > 5)
@@ -522,6 +520,8 @@ namespace TEA
                             pos[layer].Y = techs.Count - 1;
                         if (battle_menu_state == MenuState.magicks && pos[layer].Y > magicks.Count - 1)
                             pos[layer].Y = magicks.Count - 1;
+                        if (pos[layer].Y < 0)
+                            pos[layer].Y = 0;
                     }
                     if (km.IsKeyDown(Keys.Up) || gp.DPad.Up == ButtonState.Pressed || gp.ThumbSticks.Left.Y > 0.5f)
                     {

@@ -92,8 +92,7 @@ namespace TEA
                 // A negative result is raised to 0, so a hit never heals.
                 if (total_damage < 0) { total_damage = 0; }
                 players[(int)y].hp -= total_damage;
-                // Only hp below 0 marks KO; a hit that leaves exactly 0 does not set the status.
-                if (players[(int)y].hp < 0) { players[(int)y].hp = 0; players[(int)y].bad_status = "KO"; }
+                if (players[(int)y].hp <= 0) { players[(int)y].hp = 0; players[(int)y].bad_status = "KO"; }
             }
             if (x == 1)
             {
@@ -101,7 +100,7 @@ namespace TEA
                 total_damage = (enemies[source].base_attack + enemies[source].bonusAttack + (int)(enemies[source].base_attack*enemies[source].portionAttack));
                 if (total_damage < 0) { total_damage = 0; }
                 enemies[(int)y].hp -= total_damage;
-                if (enemies[(int)y].hp < 0) { enemies[(int)y].hp = 0; enemies[(int)y].bad_status = "KO"; }
+                if (enemies[(int)y].hp <= 0) { enemies[(int)y].hp = 0; enemies[(int)y].bad_status = "KO"; }
             }
 
             return total_damage;

@@ -67,9 +67,7 @@ namespace TEA
                     {
                         players[player_slot].hp = players[player_slot].max_hp;
                     }
-                    // Only HP pushed below zero sets KO. Landing exactly on zero leaves bad_status
-                    // as it was.
-                    if (players[player_slot].hp < 0)
+                    if (players[player_slot].hp <= 0)
                     {
                         players[player_slot].hp = 0;
                         players[player_slot].bad_status = "KO";
@@ -114,7 +112,7 @@ namespace TEA
                     {
                         enemies[player_slot].hp = enemies[player_slot].max_hp;
                     }
-                    if (enemies[player_slot].hp < 0)
+                    if (enemies[player_slot].hp <= 0)
                     {
                         enemies[player_slot].hp = 0;
                         enemies[player_slot].bad_status = "KO";

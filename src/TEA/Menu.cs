@@ -146,6 +146,8 @@ namespace TEA
                     // MAGICK DOWN LIMITS
                     if (current_state == MenuState.Magicks && layer == 0 && pos[layer].Y > magicks.Count - 1)
                         pos[layer].Y--;
+                    if (current_state == MenuState.Magicks && layer == 1 && pos[layer].Y > players.Count - 1)
+                        pos[layer].Y--;
                     // SAVE DOWN LIMITS
                     if (current_state == MenuState.Save && pos[layer].Y > 3)
                         pos[layer].Y--;
@@ -237,7 +239,7 @@ namespace TEA
                     // press never both opens a list and acts on it.
                     sound.PlaySfx(sound_yes);
                     // USING ITEMS
-                    if (current_state == Menu.MenuState.Items && layer == 1 && pos[1].Y <= items.Count-1)
+                    if (current_state == Menu.MenuState.Items && layer == 1 && pos[0].Y <= items.Count-1)
                     { item_handler.Use(1, (int)pos[0].Y, (int)pos[1].Y, items, players, enemies, sound);
                         // When the last unit is used, the player returns to the item list. The
                         // layer-0 check below then finds a quantity of 0 and does not reopen the
@@ -839,7 +841,7 @@ namespace TEA
                         {
                             if (s.isInUse)
                             {
-                                s.Draw(batch, s.animation_tex_walk, new Vector2(448 + 192 * (p.party_slot/4) + 32 * i, 128 + 96 * p.party_slot - 384 * (p.party_slot / 4)));
+                                s.Draw(batch, s.animation_tex_walk, new Vector2(320 + 192 * (p.party_slot/4) + 32 * i, 128 + 96 * p.party_slot - 384 * (p.party_slot / 4)));
                                 i++;
                             }
                         }

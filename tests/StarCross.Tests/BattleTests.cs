@@ -106,6 +106,26 @@ namespace StarCross.Tests
             Assert.Equal(new[] { 80, 2 }, seen);
         }
 
+        // With nothing to list, Down and Enter in Items, Melee or Chakra leave the list as it is.
+        [Theory]
+        [InlineData(1, Battle.MenuState.items)]
+        [InlineData(2, Battle.MenuState.techs)]
+        [InlineData(3, Battle.MenuState.magicks)]
+        public void AnEmptyListHoldsItsCursor(int row, Battle.MenuState list)
+        {
+            Play play = Fight("# battle\n" + string.Concat(System.Linq.Enumerable.Repeat("Down\n", row)) + "Enter\nDown\nEnter\n", (step, game) =>
+            {
+                if (step == "battle")
+                {
+                    game.items.ForEach(i => i.quantity = 0);
+                    game.techs.Clear();
+                    game.magicks.Clear();
+                }
+            });
+
+            Assert.Equal(list, play.Get<Battle>("battle").battle_menu_state);
+        }
+
         [Fact]
         public void MeleeUsesATechAndCostsItsSp()
         {
@@ -162,6 +182,35 @@ namespace StarCross.Tests
 
             Assert.Equal(2, damage[0]);
             Assert.Equal(damage[2] / 2, damage[1]);
+        }
+
+        // A hit, from either side on either side, that leaves exactly no hp knocks out.
+        [Fact]
+        public void AHitThatLeavesNoHpKnocksOut()
+        {
+            List<string> seen = new List<string>();
+            Fight("# battle\n# hits\n", (step, game) =>
+            {
+                List<Enemy> enemies = game.enemies;
+                List<Player> players = game.players;
+                if (step == "hits")
+                {
+                    enemies[0].base_attack = 40;
+                    players[0].hp = enemies[0].Attack(0, 0, 0, ref enemies, ref players);
+                    enemies[0].Attack(0, 0, 0, ref enemies, ref players);
+                    seen.Add(players[0].hp + " " + players[0].bad_status);
+                    enemies[0].hp = enemies[0].Attack(0, 1, 0, ref enemies, ref players);
+                    enemies[0].Attack(0, 1, 0, ref enemies, ref players);
+                    seen.Add(enemies[0].hp + " " + enemies[0].bad_status);
+                    enemies[0].hp = enemies[0].max_hp;
+                    enemies[0].bad_status = "";
+                    enemies[0].hp = players[0].Attack(0, 0, 0, ref enemies, ref players);
+                    players[0].Attack(0, 0, 0, ref enemies, ref players);
+                    seen.Add(enemies[0].hp + " " + enemies[0].bad_status);
+                }
+            });
+
+            Assert.Equal(new[] { "0 KO", "0 KO", "0 KO" }, seen);
         }
 
         [Fact]

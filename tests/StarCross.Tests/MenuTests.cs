@@ -43,6 +43,19 @@ namespace StarCross.Tests
         }
 
         [Fact]
+        public void AnItemGoesToALaterMemberOfALargerParty()
+        {
+            Play play = Menu("Down\nEnter\nEnter\nDown\nEnter\n", game =>
+            {
+                game.players.Add(new Player("Angel", game.device, game.players));
+                game.players[1].hp = 50;
+                game.items.ForEach(i => i.quantity = i.name == "Herbal Leaf" ? 3 : 0);
+            });
+
+            Assert.Equal(80, play.game.players[1].hp);
+        }
+
+        [Fact]
         public void AnItemForBattleOnlyCantBeChosen()
         {
             Play play = Menu("Down\nEnter\nEnter\nEnter\n", game =>
@@ -93,6 +106,18 @@ namespace StarCross.Tests
             Play play = Menu("Down\nDown\nDown\nDown\nEnter\n");
 
             Assert.Contains("Fire Blast\n6\n+12\nFire", play.output);
+        }
+
+        [Fact]
+        public void AMagicksTargetIsHeldToTheParty()
+        {
+            Play play = Menu("Down\nDown\nDown\nDown\nEnter\nDown\nEnter\nDown\nEnter\n", game =>
+            {
+                game.magicks.Add(new Magick("Healing Breeze", game.device));
+                game.players[0].hp = 50;
+            });
+
+            Assert.True(play.game.players[0].hp > 50);
         }
 
         [Fact]
