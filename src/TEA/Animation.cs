@@ -87,9 +87,10 @@ namespace TEA
             }
             // Frames sit side by side: with start X 0 and width 32, frame 2 begins at X 64.
             source = new Rectangle((int)start.X + (frame * (int)size.X), (int)start.Y, (int)(size.X), (int)(size.Y));
-            // Each call makes a new blank texture of the frame size; the source rectangle above is
-            // the part meant for the sheet.
-            tex = new Texture2D(device, (int)size.X, (int)size.Y, 1, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Color);
+            // The blank texture of the frame size is made on the first call; the source rectangle
+            // above is the part meant for the sheet.
+            if (tex == null)
+                tex = new Texture2D(device, (int)size.X, (int)size.Y, 1, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Color);
             return tex;
         }
         /// <summary>

@@ -86,9 +86,7 @@ namespace TEA
         public Battle(bool boss, string path, string scene_path, string win, string menu, string curs, GraphicsDevice device)
         {
 
-            // Both viewport sizes are ints, so this divides as integers before widening to float.
-            // An 800x480 viewport gives 1, not 1.67.
-            aspect_ratio = device.Viewport.Width / device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
             // A rotation of about -pi/2 about X. Draw applies it to the battle scene model to lay
             // it flat under the camera.
             rot.X = -1.575f;
@@ -118,7 +116,7 @@ namespace TEA
         public Battle(int special, bool boss, string path, string scene_path, string win, string menu, string curs, GraphicsDevice device)
         {
 
-            aspect_ratio = device.Viewport.Width / device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
             rot.X = -1.575f;
             rot.Y = 0.0f;
             camera_pos = new Vector3(0f, 160f, 256f);

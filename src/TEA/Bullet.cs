@@ -44,12 +44,11 @@ namespace TEA
             {
                 foreach (Effect basicEffect in mesh.Effects)
                 {
-                    // has_effect lives on the shared Structure, so the Toon technique is set only
-                    // for the first effect seen; later meshes keep whatever technique they had.
+                    // has_effect lives on the shared Structure, so the Toon technique is set on
+                    // each effect at the first draw only.
                     if (!playerBullet.has_effect)
                     {
                         basicEffect.CurrentTechnique = basicEffect.Techniques["Toon"];
-                        playerBullet.has_effect = true;
                     }
 
                     // Set its parameters
@@ -62,6 +61,7 @@ namespace TEA
 
                 mesh.Draw();
             }
+            playerBullet.has_effect = true;
 
             // This updates the shared Structure's box from its own pos, not this bullet's; a zero
             // size leaves the box unchanged.

@@ -125,8 +125,7 @@ namespace TEA
 
         public Enemy(string handle, List<Enemy> enemies, GraphicsDevice device)
         {
-            // Integer division of the viewport sizes, as in Npc, so 16:9 gives 1.
-            aspect_ratio = device.Viewport.Width/device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width/device.Viewport.Height;
             rot.X = -.2f;
             skills = new List<EnemySkill>();
             StreamReader r = new StreamReader("Database/Enemy.txt");

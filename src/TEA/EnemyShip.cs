@@ -181,7 +181,7 @@ namespace TEA
             {
                 if (bullets[i].isDone == true || bullets[i].pos.Z > 190)
                 {
-                    bullets.Remove(bullets[i]);
+                    bullets.Remove(bullets[i--]);
                 }
             }
 
@@ -213,11 +213,11 @@ namespace TEA
                 foreach (Effect effect in mesh.Effects)
                 {
                     // has_effect and has_texture live on the shared structure. The technique and
-                    // texture are set only the first time, for every ship that uses it.
+                    // texture are set on each effect at the first draw only, for every ship that
+                    // uses it.
                     if (playerShip.has_effect == false)
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
-                        playerShip.has_effect = true;
                     }
 
                     // Applies the bone transform, then rotations about X, Y and Z, then moves the
@@ -229,7 +229,6 @@ namespace TEA
                     if (playerShip.has_texture == false)
                     {
                         effect.Parameters["Texture"].SetValue(playerShip.tex);
-                        playerShip.has_texture = true;
                     }
                 }
 
@@ -239,6 +238,8 @@ namespace TEA
                     mesh.Draw();
                 }
             }
+            playerShip.has_effect = true;
+            playerShip.has_texture = true;
 
             if (is_hidden == false)
             {

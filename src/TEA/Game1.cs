@@ -376,7 +376,6 @@ namespace TEA
                     if (!has_effect)
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
-                        has_effect = true;
                     }
                     //Set World Matrix
                     effect.Parameters["World"].SetValue(trans[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateRotationY(rot.Y) * Matrix.CreateRotationZ(rot.Z) * Matrix.CreateTranslation(pos));
@@ -388,6 +387,7 @@ namespace TEA
                 //Draw model
                 if (!isHidden)mesh.Draw();
             }
+            has_effect = true;
             //Get bounding box
             if (!isHidden)
             {

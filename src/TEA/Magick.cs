@@ -175,8 +175,7 @@ namespace TEA
 
         public Magick(string handle, GraphicsDevice graphics)
         {
-            // Integer division truncates before the float is stored: 800/600 gives 1, not 1.33.
-            aspect_ratio = graphics.Viewport.Width / graphics.Viewport.Height;
+            aspect_ratio = (float)graphics.Viewport.Width / graphics.Viewport.Height;
 
             animations.Add("Main", new Animation(true, 60, new Vector2(0, 0), new Vector2(64, 64), 3, graphics));
 

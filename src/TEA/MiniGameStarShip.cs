@@ -262,6 +262,8 @@ namespace TEA
                         {
                             e.is_hidden = true;
                             playerControls.hp -= 2;
+                            if (playerControls.hp <= 0)
+                                playerControls.isDone = true;
                         }
                     }
                     // Z past 240 means the enemy has gone behind the player, so it is flagged for
@@ -298,18 +300,17 @@ namespace TEA
                     {
                     }
                 }
-                // These loops do not step the index back, so an item right after a removed one is
-                // left until the next frame.
+                // These loops step the index back after a removal too.
                 for (int i = 0; i < powerups.Count; i++)
                 {
                     if (powerups[i].isDone)
-                        powerups.Remove(powerups[i]);
+                        powerups.Remove(powerups[i--]);
                 }
 
                 for (int i = 0; i < playerControls.bullets.Count; i++)
                 {
                     if (playerControls.bullets[i].isDone)
-                        playerControls.bullets.Remove(playerControls.bullets[i]);
+                        playerControls.bullets.Remove(playerControls.bullets[i--]);
                 }
             }
 

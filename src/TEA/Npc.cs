@@ -263,9 +263,7 @@ namespace TEA {
         /// Initialize npcs
         /// </summary>
         public Npc(string handle, GraphicsDevice device, Vector3 position, Vector3 event_box) {
-            // Integer division: 1280 by 720 gives 1, not 1.78, so the projection is stretched on
-            // wide screens.
-            aspect_ratio = device.Viewport.Width / device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
             pos = position;
             collision = event_box;
             // Rows are scanned until column 0 matches the handle; an unknown handle reaches end of

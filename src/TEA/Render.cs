@@ -102,7 +102,7 @@ namespace TEA
 
             // SpriteBlendMode.None writes the processed scene opaque. The effect pass is begun
             // after batch.Begin so it replaces the sprite shader for this draw.
-            batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            batch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
             postprocessEffect.Begin();
             postprocessEffect.CurrentTechnique.Passes[0].Begin();

@@ -563,7 +563,7 @@ namespace TEA
             {
                 if(bullets[i].pos.Z < -200)
                 {
-                    bullets.Remove(bullets[i]);
+                    bullets.Remove(bullets[i--]);
                 }
             }
             // bounding_box_size is a half-extent: a size of (8, 8, 8) gives a box 16 units wide.
@@ -595,8 +595,6 @@ namespace TEA
                     if (!playerShip.has_effect)
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
-                        
-                        playerShip.has_effect = true;
                     }
                     // Bone transform first, then rotation about X, Y and Z around the model's
                     // origin, then translation to the ship position. Swapping translation earlier
@@ -617,11 +615,12 @@ namespace TEA
                     if (!playerShip.has_texture)
                     {
                         effect.Parameters["Texture"].SetValue(playerShip.tex);
-                        playerShip.has_texture = true;
                     }
                 }
                 mesh.Draw();
             }
+            playerShip.has_effect = true;
+            playerShip.has_texture = true;
             if (playerShip.bounding_box_size != Vector3.Zero)
             {
                 playerShip.box = new BoundingBox(playerShip.pos - playerShip.bounding_box_size,
@@ -646,6 +645,7 @@ namespace TEA
             pos = start;
             movement_speed = speed;
             weapon = weap;
+            box_collision = new BoundingBox(pos - playerShip.bounding_box_size, pos + playerShip.bounding_box_size);
         }
         public void Update(GameTime gametime,ref StarShip ship)
         {
@@ -681,8 +681,6 @@ namespace TEA
                     if (!playerShip.has_effect)
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
-
-                        playerShip.has_effect = true;
                     }
                     effect.Parameters["World"].SetValue(transformsWeapon[mesh.ParentBone.Index]
                    * Matrix.CreateRotationX(playerShip.rot.X)
@@ -697,11 +695,12 @@ namespace TEA
                     if (!playerShip.has_texture)
                     {
                         effect.Parameters["Texture"].SetValue(playerShip.tex);
-                        playerShip.has_texture = true;
                     }
                 }
                 mesh.Draw();
             }
+            playerShip.has_effect = true;
+            playerShip.has_texture = true;
             if (playerShip.bounding_box_size != Vector3.Zero)
             {
                 playerShip.box = new BoundingBox(playerShip.pos - playerShip.bounding_box_size,

@@ -42,6 +42,7 @@ namespace StarCross.Tests
             Assert.NotEmpty(play.game.enemies);
             Assert.All(play.game.enemies, e => Assert.Contains(e.name, new[] { "Entling", "Two Tails" }));
             Assert.Contains("Attack\nItems\nMelee\nChakra\nGuard\nRun", play.output);
+            Assert.Equal(640f / 480, play.Get<Battle>("battle").aspect_ratio);
         }
 
         [Fact]

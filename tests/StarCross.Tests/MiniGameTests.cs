@@ -80,12 +80,31 @@ namespace StarCross.Tests
                 if (step == "rammed")
                     ap.Add(stage.playerControls.hp);
                 if (step == "shot")
-                    Foe(stage, game, new Vector3(100, 0, -200)).bullets.Add(new Bullet(Vector3.Zero, Vector3.Zero));
+                    Foe(stage, game, new Vector3(100, 0, -200)).bullets.AddRange(new[] { new Bullet(Vector3.Zero, Vector3.Zero), new Bullet(Vector3.Zero, Vector3.Zero) });
                 if (step == "hit")
                     ap.Add(stage.playerControls.hp);
             });
 
-            Assert.Equal(new[] { 8, 7 }, ap);
+            Assert.Equal(new[] { 8, 6 }, ap);
+        }
+
+        [Fact]
+        public void APowerupArmsTheShipOnlyWhenItTouches()
+        {
+            List<string> weapons = new List<string>();
+            Fly("wait 2\n# far\n# near\nwait 2\n# took\n", (step, stage, game) =>
+            {
+                if (step == "flying")
+                    stage.powerups.Add(new Powerup(stage.powerup, new Vector3(150, 0, -200), 2, StarShip.Weapon.Tri));
+                if (step == "far")
+                    weapons.Add(stage.playerControls.weapon.ToString());
+                if (step == "near")
+                    stage.powerups.Add(new Powerup(stage.powerup, stage.playerControls.pos, 0, StarShip.Weapon.Duo));
+                if (step == "took")
+                    weapons.Add(stage.playerControls.weapon.ToString());
+            });
+
+            Assert.Equal(new[] { "Standard", "Duo" }, weapons);
         }
 
         [Fact]
@@ -116,6 +135,21 @@ namespace StarCross.Tests
             Assert.Equal("PriarShip_Cockpit", play.Get<Map>("map").name);
             Assert.Equal("Get Moving", play.Get<Sound>("sound").bgm.Name);
             Assert.Contains("We made it. Smooth sailing from here.", play.After("Battle Experience... 10"));
+        }
+
+        [Fact]
+        public void RammingAFoeWithTheLastApEndsTheFlight()
+        {
+            Play play = Fly("wait 5\n", (step, stage, game) =>
+            {
+                if (step == "flying")
+                {
+                    stage.playerControls.hp = 2;
+                    Foe(stage, game, Vector3.Zero);
+                }
+            });
+
+            Assert.Equal(Main.GameState.GameOver, play.game.current_state);
         }
 
         [Fact]
