@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using System.Globalization;
 
 namespace TEA
 {
@@ -24,14 +25,13 @@ namespace TEA
             {
                 if (scene.header[scene.phase] == "MoveCamera")
                 {
-                    // Coordinates parse with the current culture, so a decimal comma locale reads
-                    // the text differently.
-                    pos = new Vector3(float.Parse(scene.text_1[scene.phase]), float.Parse(scene.text_2[scene.phase]), float.Parse(scene.text_3[scene.phase]));
+                    // Coordinates parse with the invariant culture, so any locale reads them alike.
+                    pos = new Vector3(float.Parse(scene.text_1[scene.phase], CultureInfo.InvariantCulture), float.Parse(scene.text_2[scene.phase], CultureInfo.InvariantCulture), float.Parse(scene.text_3[scene.phase], CultureInfo.InvariantCulture));
                 }
 
                 if (scene.header[scene.phase] == "RotateCamera")
                 {
-                    rot = float.Parse(scene.text_1[scene.phase]);
+                    rot = float.Parse(scene.text_1[scene.phase], CultureInfo.InvariantCulture);
                 }
             }
         }

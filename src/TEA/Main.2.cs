@@ -149,9 +149,8 @@ namespace TEA
                     screenTimer = 0;
                 if (screenTimer == 0)
                 {
-                    // screenReleased becomes true again only once F1 is seen up. Nothing shown
-                    // here sets it back to false, so in practice only the 1500 ms timer stops a
-                    // held key from toggling over and over.
+                    // A toggle sets screenReleased to false, and it becomes true again only once
+                    // F1 is seen up, so a held key toggles once.
                     if (Keyboard.GetState().IsKeyDown(Keys.F1) && screenReleased == true)
                     {
                         // screenType flips between 1 and -1. A value of 1 means the next press
@@ -169,6 +168,7 @@ namespace TEA
                         }
                         screenType *= -1;
                         screenTimer = 1500;
+                        screenReleased = false;
                     }
                 }
                 if(Keyboard.GetState().IsKeyUp(Keys.F1))

@@ -103,6 +103,10 @@ namespace TEA {
                 // phase holds its path as letters.
                 if (scene.header[scene.phase] == "MoveNpc" && scene.text_1[scene.phase] == name)
                 {
+                    // The path is walked from its first letter, whatever slot the npc's own route
+                    // was on.
+                    if (!is_moving)
+                        movement_slot = 0;
                     is_moving = true;
                     if (movement_interval < 32)
                     {

@@ -68,6 +68,47 @@ namespace StarCross.Tests
             Assert.Equal(1, play.Get<int[]>("event_handle")[1]);
         }
 
+        // A scene's MoveNpc phase walks the npc its own path from the first letter, whatever its
+        // route was on; a MoveCamera phase then reads its numbers alike in any locale.
+        [Fact]
+        public void ASceneMovesAnNpcAndThenTheCamera()
+        {
+            List<float> seen = new List<float>();
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            System.Globalization.CultureInfo.CurrentCulture = comma;
+            try
+            {
+                new Play(Play.NewGame + "# scene\nwait 60\n# moved\n", steps: (step, game) =>
+                {
+                    Npc villager = Play.current.Get<Map>("map").npcs.Find(n => n.name == "Villager001");
+                    if (step == "scene")
+                    {
+                        villager.movement = new[] { "N", "N", "N" };
+                        villager.movement_slot = 2;
+                        seen.Add(villager.pos.Z);
+                        Scene scene = new Scene { on = true, event_handle_switch = 499 };
+                        scene.pos.AddRange(new[] { new Vector2(), new Vector2() });
+                        scene.header.AddRange(new[] { "MoveNpc", "MoveCamera" });
+                        scene.text_1.AddRange(new[] { "Villager001", "1.5" });
+                        scene.text_2.AddRange(new[] { "N", "0" });
+                        scene.text_3.AddRange(new[] { "", "0" });
+                        typeof(Main).GetField("scene", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(game, scene);
+                    }
+                    if (step == "moved")
+                        seen.AddRange(new[] { villager.pos.Z, game.camera.pos.X });
+                });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(new[] { seen[0], seen[0] - 32, 1.5f }, seen);
+        }
+
         [Fact]
         public void LoadScreenWaitsASecondBeforeEnterDismissesIt()
         {
