@@ -30,19 +30,19 @@ namespace StarCross {
             var storageDevice = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(PlayerIndex.One, null, null));
             using (container = storageDevice.OpenContainer(TEA.Main.storagePath))
             {
-                var str = Path.Combine(container.Path, @"Data/SavedGames/");
-                if (!Directory.Exists(str))
+                var saveDirectory = Path.Combine(container.Path, @"Data/SavedGames/");
+                if (!Directory.Exists(saveDirectory))
                 {
-                    Directory.CreateDirectory(str);
+                    Directory.CreateDirectory(saveDirectory);
                 }
                 // Lists every file in the saves folder, not just the requested slot.
-                TEA.Main.filenames = Directory.GetFiles(str);
+                TEA.Main.filenames = Directory.GetFiles(saveDirectory);
                 try
                 {
                     // With no file for this slot, the play time stays zero and the party empty.
-                    if (File.Exists(str + "Saves_" + slot + ".tea"))
+                    if (File.Exists(saveDirectory + "Saves_" + slot + ".tea"))
                     {
-                        StreamReader reader = new StreamReader(str + "Saves_" + slot + ".tea");
+                        StreamReader reader = new StreamReader(saveDirectory + "Saves_" + slot + ".tea");
                         // Slot file layout is hours, minutes, seconds, then one party member per
                         // line to the end.
                         this.hoursSaved = int.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
@@ -74,19 +74,19 @@ namespace StarCross {
             var storageDevice = Guide.EndShowStorageDeviceSelector(Guide.BeginShowStorageDeviceSelector(PlayerIndex.One, null, null));
             using (container = storageDevice.OpenContainer(TEA.Main.storagePath))
             {
-                var str = Path.Combine(container.Path, @"Data/SavedGames/");
+                var saveDirectory = Path.Combine(container.Path, @"Data/SavedGames/");
                 // Creating a folder that already exists does nothing, so no existence check is
                 // needed.
-                Directory.CreateDirectory(str);
+                Directory.CreateDirectory(saveDirectory);
                 // Overwrites any existing file for this slot.
-                StreamWriter writer = new StreamWriter(str + "Saves_" + slot + ".tea");
+                StreamWriter writer = new StreamWriter(saveDirectory + "Saves_" + slot + ".tea");
                 // Must stay in the order the loading constructor reads: hours, minutes, seconds.
-                writer.WriteLine((menu.hours_played));
-                writer.WriteLine((menu.minutes_played));
-                writer.WriteLine((menu.seconds_played));
+                writer.WriteLine(menu.hours_played);
+                writer.WriteLine(menu.minutes_played);
+                writer.WriteLine(menu.seconds_played);
                 foreach (var player in playerList)
                 {
-                    writer.WriteLine((player.name));
+                    writer.WriteLine(player.name);
                 }
                 writer.Close();
                 container.Dispose();

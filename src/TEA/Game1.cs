@@ -42,7 +42,7 @@ namespace TEA
             {
                 for (int y = 0; y < texHeight; y++)
                 {
-                    loadedHeights[x, y] = input.ReadSingle() + 0;
+                    loadedHeights[x, y] = input.ReadSingle();
 
                 }
             }
@@ -157,7 +157,7 @@ namespace TEA
                     timer = 250;
                 }
                 //Cancel selection
-                if (keys.IsKeyDown(Keys.Back) || pad.Buttons.B == Microsoft.Xna.Framework.Input.ButtonState.Pressed)
+                if (keys.IsKeyDown(Keys.Back) || pad.Buttons.B == ButtonState.Pressed)
                 {
                     //Sound
                     if (titlestate == TitleState.Load)
@@ -210,7 +210,7 @@ namespace TEA
                         font.Draw(batch, font.large, 22 * 16, 128 + 96 * c, "" + files[c].hoursSaved / 3600000 + ":" + files[c].minutesSaved / 60000 + ":" + files[c].secondsSaved / 1000, font.color);
                     }
                 }
-                cursor.Draw(batch, 400, 64, new Vector2(56, 128 + 96 * pos.Y / 1));
+                cursor.Draw(batch, 400, 64, new Vector2(56, 128 + 96 * pos.Y));
             }
         }
         //Load save files

@@ -387,15 +387,15 @@ namespace TEA
         public void LoadNpc()
         {
 			int i;
-            foreach (Npc e in map.npcs)
+            foreach (Npc n in map.npcs)
             {
-                if (e.model == null)
+                if (n.model == null)
                 {
-                    e.model = map_content.Load<Model>("Models/SquareSprite");
-                    e.sprite_sheet = map_content.Load<Texture2D>(e.animation_path_walk);
-                    render.ChangeEffectUsedByModel(e.model, e.current_tex, this.current_effect);
+                    n.model = map_content.Load<Model>("Models/SquareSprite");
+                    n.sprite_sheet = map_content.Load<Texture2D>(n.animation_path_walk);
+                    render.ChangeEffectUsedByModel(n.model, n.current_tex, this.current_effect);
 
-                    foreach (KeyValuePair<string, Animation> kvp in e.animations)
+                    foreach (KeyValuePair<string, Animation> kvp in n.animations)
                     {
                         for (i = 0; i <= kvp.Value.maxframes; i++)
                         {
@@ -403,7 +403,7 @@ namespace TEA
                             kvp.Value.source = new Rectangle(i * (int)kvp.Value.size.X, (int)kvp.Value.start.Y, (int)kvp.Value.size.X, (int)kvp.Value.size.Y);
                             kvp.Value.textures.Add(new Texture2D(device, (int)kvp.Value.size.X, (int)kvp.Value.size.Y, 1, TextureUsage.None, SurfaceFormat.Color));
                             device.Textures[0] = null;
-                            e.sprite_sheet.GetData<Color>(0, kvp.Value.source, kvp.Value.sprite_data, 0, (int)(kvp.Value.size.X * kvp.Value.size.Y));
+                            n.sprite_sheet.GetData<Color>(0, kvp.Value.source, kvp.Value.sprite_data, 0, (int)(kvp.Value.size.X * kvp.Value.size.Y));
                             kvp.Value.textures[i].SetData<Color>(kvp.Value.sprite_data, 0, (int)(kvp.Value.size.X * kvp.Value.size.Y), SetDataOptions.None);
                             kvp.Value.sprite_data = null;
                         }

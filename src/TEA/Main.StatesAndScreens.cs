@@ -134,9 +134,9 @@ namespace TEA
             Random rnd = new Random();
             // One roll in five (0 of 0..4) shows a screen, so about 20% of calls switch to the
             // Load state; on other rolls the state is left as it was.
-            int num = rnd.Next(5);
+            int roll = rnd.Next(5);
 
-            if (num == 0)
+            if (roll == 0)
             {
                 // With no screens loaded, nothing is shown and the state stays the same.
                 if (load_screens.Count > 0)

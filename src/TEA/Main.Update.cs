@@ -144,7 +144,7 @@ namespace TEA
 
                 
                 //SCREEN TOGGLE
-                screenTimer -= (int)gametime.ElapsedGameTime.Milliseconds;
+                screenTimer -= gametime.ElapsedGameTime.Milliseconds;
                 if (screenTimer <= 0)
                     screenTimer = 0;
                 if (screenTimer == 0)
@@ -2042,7 +2042,7 @@ namespace TEA
                             current_state = GameState.Transition;
                             LoadMap("PriarShip_Cockpit", false);
                             players[0].Set(new Vector3(64, 0, 64));
-                            map.npcs.Add(new Npc("Angel001", device, new Vector3(64, 0, 96), new Vector3(0, 0, 0)));
+                            map.npcs.Add(new Npc("Angel001", device, new Vector3(64, 0, 96), Vector3.Zero));
                             LoadNpc();
                             players[0].camera_angle = 0;
                             scene = new Scene("Maiden Voyage");
@@ -2079,7 +2079,7 @@ namespace TEA
                         }
                         if (scene.handle == "Hold On There") //Add Rinch
                         {
-                            map.npcs.Add(new Npc("Rinch001", device, new Vector3(208, 0, 456), new Vector3(0, 0, 0)));
+                            map.npcs.Add(new Npc("Rinch001", device, new Vector3(208, 0, 456), Vector3.Zero));
                             LoadNpc();
                             scene = new Scene("An Old Friend");
                         }
@@ -2124,7 +2124,7 @@ namespace TEA
                         if (scene.handle == "Hes Too Strong")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(255, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Red, "Rest");
                             foreach (Structure s in map.structures)
                                 s.isHidden = true;
                             sound.PlayMusic("Glass Mirror");
@@ -2133,8 +2133,8 @@ namespace TEA
                         if (scene.handle == "A Smart One" && scene.end)
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(1000, new Color(0, 0, 0), "Rest");
-                            map.npcs[1].is_hidden = true; ;
+                            transition = new Transition(1000, Color.Black, "Rest");
+                            map.npcs[1].is_hidden = true;
                             event_handle[23] = 1;
                             scene = new Scene("We Need to Leave");
                         }
@@ -2152,7 +2152,7 @@ namespace TEA
                         if (scene.handle == "Enter Sarah" && scene.end)
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(500, new Color(255, 255, 255), "Explosion");
+                            transition = new Transition(500, Color.White, "Explosion");
                             scene = new Scene("Only Offer");
                             sound.PlayMusic("Space Battle");
                         }
@@ -2189,7 +2189,7 @@ namespace TEA
                         if (scene.handle == "New Destination")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             scene = new Scene("Tread Carefully");
                             LoadCredits("Rukan Rebellion Aftermath", "BlackScreen", "Get Moving", 1.5f);
                         }
@@ -2292,16 +2292,16 @@ namespace TEA
                             // Passage opens only when all four listed Gloopa quests are done.
                             // Quests with other names are ignored, so the count reaches 4 only if
                             // each of the four is present and done.
-                            int temp = 0;
+                            int questsDone = 0;
                             foreach (Quest q in quests)
                             {
                                 if(q.name == "Arrow Hunt" || q.name == "Fang Need" || q.name == "Herb Donate" || q.name == "Ginseng Donate")
                                 {
                                     if(q.isDone)
-                                        temp++;
+                                        questsDone++;
                                 }    
                             }
-                            if(temp == 4)
+                            if(questsDone == 4)
                             {
                                 scene = new Scene("You Have Passage");
                                 map.npcs[0].event_group = 1;
@@ -2775,7 +2775,7 @@ namespace TEA
                             // "A Curious Avian" brings them back.
                             sound.PlayMusic("Love In The Air");
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach(Player p in players)
                             {
                                 // Resting fully heals hp and mp and clears every status effect.
@@ -2809,7 +2809,7 @@ namespace TEA
                         if (scene.handle == "Inn002")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach (Player p in players)
                             {
                                 p.hp = p.max_hp;
@@ -2824,7 +2824,7 @@ namespace TEA
                         if (scene.handle == "Inn003")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach (Player p in players)
                             {
                                 p.hp = p.max_hp;
@@ -2888,7 +2888,7 @@ namespace TEA
                         if (scene.handle == "Troubling Times")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach (Player p in players)
                             {
                                 p.hp = p.max_hp;
@@ -2903,7 +2903,7 @@ namespace TEA
                         if (scene.handle == "EndlessAbyssInn")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach (Player p in players)
                             {
                                 p.hp = p.max_hp;
@@ -2918,7 +2918,7 @@ namespace TEA
                         if (scene.handle == "Best Wishes")
                         {
                             current_state = GameState.Transition;
-                            transition = new Transition(2000, new Color(0, 0, 0), "Rest");
+                            transition = new Transition(2000, Color.Black, "Rest");
                             foreach (Player p in players)
                             {
                                 p.hp = p.max_hp;
@@ -3099,7 +3099,7 @@ namespace TEA
                             map.structures[4].isHidden = true;
                             event_handle[21] = 1;
                             current_state = GameState.Transition;
-                            transition = new Transition(500, new Color(255, 255, 255), "Rest");
+                            transition = new Transition(500, Color.White, "Rest");
                             scene = new Scene("Broken Seal");
                         }
                         if (scene.handle == "Seal Ruins001")
@@ -3229,7 +3229,7 @@ namespace TEA
                         {
                             // Party members are spread 64 units apart by slot: slot 0 at x -64,
                             // slot 1 at 0, slot 2 at 64.
-                            p.battle_pos = new Vector3((-64 + 64 * p.party_slot), 0, 64);
+                            p.battle_pos = new Vector3(-64 + 64 * p.party_slot, 0, 64);
                         }
 
                         Random random = new Random();
