@@ -104,7 +104,7 @@ namespace TEA
             // nothing.
             non_escapable = boss;
             pos[2].X = 0f;
-            ground_pos = new Vector3(0f, 0f, 0f);
+            ground_pos = Vector3.Zero;
             done = false;
             total_exp = 0;
             total_gold = 0;
@@ -113,7 +113,7 @@ namespace TEA
         /// Same setup as the other constructor, and it also stores musicType. Both constructors
         /// need the same edits, or the two kinds of battle will start in different states.
         /// </summary>
-        public Battle(int special, bool boss, string path, string scene_path, string win, string menu, string curs, GraphicsDevice device)
+        public Battle(int music_type, bool boss, string path, string scene_path, string win, string menu, string curs, GraphicsDevice device)
         {
 
             aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
@@ -128,11 +128,11 @@ namespace TEA
             battle_state = BattleState.transit;
             non_escapable = boss;
             pos[2].X = 0f;
-            ground_pos = new Vector3(0f, 0f, 0f);
+            ground_pos = Vector3.Zero;
             done = false;
             total_exp = 0;
             total_gold = 0;
-            musicType = special;
+            musicType = music_type;
         }
 
         /// <summary>
@@ -274,10 +274,10 @@ namespace TEA
                         skill.is_in_use = false;
             }
           
-            // number counts knocked-out members. When it equals the party size, the battle ends in
-            // game over. The same count is reused below for enemies, where all of them KO gives a
-            // win.
-            int number = 0;
+            // knocked_out counts knocked-out members. When it equals the party size, the battle
+            // ends in game over. The same count is reused below for enemies, where all of them KO
+            // gives a win.
+            int knocked_out = 0;
             // Gauges only advance when no action animation is playing. This stops a second actor
             // from starting while a hit is still being shown.
             if (fight_scene_timer == 0)
@@ -288,8 +288,8 @@ namespace TEA
                     if (player.bad_status == "KO")
                     {
                         player.animation_handle = "KO";
-                        number++;
-                        if (number == players.Count)
+                        knocked_out++;
+                        if (knocked_out == players.Count)
                             battle_state = BattleState.end;
                     }
                     if (fight_scene_timer == 0 && battle_state == BattleState.transit && player.bad_status != "KO")
@@ -389,7 +389,7 @@ namespace TEA
                         }
                     }
                 }
-                number = 0;
+                knocked_out = 0;
                 // Enemies fill their gauges the same way as players, each frame under the same
                 // conditions. Players are checked first, so if both fill in the same frame, the
                 // enemy's turn can override the player's.
@@ -399,8 +399,8 @@ namespace TEA
                     if (enemy.bad_status == "KO")
                     {
                         enemy.animation_handle = "KO";
-                        number++;
-                        if (number == enemies.Count)
+                        knocked_out++;
+                        if (knocked_out == enemies.Count)
                             battle_state = BattleState.win;
                     }
                     if (fight_scene_timer == 0 && battle_state == BattleState.transit && enemy.bad_status != "KO")
@@ -1049,7 +1049,6 @@ namespace TEA
             // is drawn.
             if (battle_state == BattleState.player || (battle_state == BattleState.transit && active_turn_slot < players.Count))
             {
-                List<Enemy> temp_enemy = enemies.FindAll(e1 => e1.bad_status!="KO");
                 items = items.FindAll(i1 => i1.quantity > 0 && i1.for_battle == true);
                 techs = techs.FindAll(t1 => t1.player == players[active_turn_slot].name);
                 techs = techs.FindAll(t1 => t1.for_battle == true);
@@ -1066,7 +1065,7 @@ namespace TEA
                     foreach (Effect effect in mesh.Effects)
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
-                        effect.Parameters["LightDirection"].SetValue(new Vector3(0.0f, 1.0f, 0.0f)); 
+                        effect.Parameters["LightDirection"].SetValue(Vector3.Up); 
                         effect.Parameters["World"].SetValue(player_transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(player.rot.X) * Matrix.CreateRotationY(player.rot.Y) * Matrix.CreateTranslation(player.battle_pos));
                         effect.Parameters["View"].SetValue(Matrix.CreateLookAt(camera_pos, ground_pos, Vector3.Up));
                         effect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), aspect_ratio, 1.0f, 2000.0f));
@@ -1128,7 +1127,7 @@ namespace TEA
                 }
             }
             if (battle_state == BattleState.player)
-                cursor.Draw(batch, 64, 64, new Vector2(32 + (float)(128 * active_turn_slot), 336));
+                cursor.Draw(batch, 64, 64, new Vector2(32 + 128 * active_turn_slot, 336));
             foreach (Enemy enemy in enemies)
             {
                 enemy.Draw(batch, this);
@@ -1180,12 +1179,11 @@ namespace TEA
             {
                 batch.Draw(menu_tex, new Rectangle(16, 16, 608, 448), new Color(255, 255, 255, 175));
                 int i = 0;
-                Color black = new Color(100, 100, 100);
 
                 int start_point = 0;
 
                 // The list shows 11 rows per page. start_point is the page from pos[0].Y (0..10
-                // page 0, 11..21 page 1, and so on), and f is the first index on it.
+                // page 0, 11..21 page 1, and so on), and first is the first index on it.
                 if (pos[0].Y > 10)
                     start_point = 1;
                 if (pos[0].Y > 21)
@@ -1194,8 +1192,8 @@ namespace TEA
                     start_point = 3;
                 if (pos[0].Y > 43)
                     start_point = 4;
-                int f = 11 * start_point;
-                for (i = f; i <= f + 10; i++)
+                int first = 11 * start_point;
+                for (i = first; i <= first + 10; i++)
                 {
                     if (i < items.Count && items[i].quantity > 0)
                     {
@@ -1223,7 +1221,6 @@ namespace TEA
                 {
                     batch.Draw(menu_tex, new Rectangle(0, 0, 640, 480), new Color(255, 255, 255, 175));
                     int i = 0;
-                    Color black = new Color(100, 100, 100);
 
                 int start_point = 0;
 
@@ -1233,15 +1230,11 @@ namespace TEA
                     start_point = 2;
                 if (pos[0].Y > 32)
                     start_point = 3;
-                int f = 11 * start_point;
-                for (i = f; i <= f + 10; i++)
+                int first = 11 * start_point;
+                for (i = first; i <= first + 10; i++)
                 {
                         if (i < techs.Count)
                         {
-                            Color color = font.color;
-                            if (techs[i].for_menu == false)
-                                color = new Color(100, 100, 100);
-
                             font.Draw(batch, font.medium, "Name", new Vector2(32f, 64f));
                             font.Draw(batch, font.medium, "Sp", new Vector2(160, 64f));
                             font.Draw(batch, font.medium, "Atk", new Vector2(192, 64f));
@@ -1271,7 +1264,6 @@ namespace TEA
                 {
                     batch.Draw(menu_tex, new Rectangle(0, 0, 640, 480), new Color(255, 255, 255, 175));
                     int i = 0;
-                    Color black = new Color(100, 100, 100);
 
                 int start_point = 0;
 
@@ -1281,15 +1273,11 @@ namespace TEA
                     start_point = 2;
                 if (pos[0].Y > 32)
                     start_point = 3;
-                int f = 11 * start_point;
-                    for (i = f; i <= f + 10; i++)
+                int first = 11 * start_point;
+                    for (i = first; i <= first + 10; i++)
                     {
                         if (i < magicks.Count)
                         {
-                            Color color = font.color;
-                            if (magicks[i].for_menu == false)
-                                color = new Color(100, 100, 100);
-
                             font.Draw(batch, font.medium, "Name", new Vector2(32f, 64f));
                             font.Draw(batch, font.medium, "Sp", new Vector2(160, 64f));
                             font.Draw(batch, font.medium, "Atk", new Vector2(192, 64f));

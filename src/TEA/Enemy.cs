@@ -60,7 +60,7 @@ namespace TEA
                 foreach (Effect currenteffect in mesh.Effects)
                 {
                     currenteffect.CurrentTechnique = currenteffect.Techniques["Toon"];
-                    currenteffect.Parameters["LightDirection"].SetValue(new Vector3(0, 1, 0));
+                    currenteffect.Parameters["LightDirection"].SetValue(Vector3.Up);
                     currenteffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateRotationY(rot.Y) * Matrix.CreateTranslation(pos));
                     currenteffect.Parameters["View"].SetValue(Matrix.CreateLookAt(battle.camera_pos, battle.ground_pos, Vector3.Up));
                     currenteffect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), aspect_ratio, 1.0f, 2000));
@@ -75,32 +75,32 @@ namespace TEA
         }
 
         /// <summary>
-        /// x selects the target side: 0 hits player y, 1 hits enemy y, and any other value deals no
-        /// damage. y is a float cast to an index.
+        /// side selects the target side: 0 hits player target, 1 hits enemy target, and any other
+        /// value deals no damage. target is a float cast to an index.
         /// </summary>
-        public int Attack(int source, float x, float y, ref List<Enemy> enemies, ref List<Player> players)
+        public int Attack(int source, float side, float target, ref List<Enemy> enemies, ref List<Player> players)
         {
             
             int total_damage = 0;
             
-            if (x == 0)
+            if (side == 0)
             {
                 // Attack is (base + bonus + base * portion) minus the full defense including
                 // armor, divided by defend; for example (20 + 0 + 0 - 10) / 2 = 5. Integer
                 // division truncates, and a defend of 0 throws.
-                total_damage = ((enemies[source].base_attack + enemies[source].bonusAttack + (int)(enemies[source].base_attack * enemies[source].portionAttack)) - (players[(int)y].base_defense + players[(int)y].armor.stat_bonus + players[(int)y].bonusDefense + (int)(players[(int)y].base_defense * players[(int)y].portionDefense))) / players[(int)y].defend;
+                total_damage = ((enemies[source].base_attack + enemies[source].bonusAttack + (int)(enemies[source].base_attack * enemies[source].portionAttack)) - (players[(int)target].base_defense + players[(int)target].armor.stat_bonus + players[(int)target].bonusDefense + (int)(players[(int)target].base_defense * players[(int)target].portionDefense))) / players[(int)target].defend;
                 // A negative result is raised to 0, so a hit never heals.
                 if (total_damage < 0) { total_damage = 0; }
-                players[(int)y].hp -= total_damage;
-                if (players[(int)y].hp <= 0) { players[(int)y].hp = 0; players[(int)y].bad_status = "KO"; }
+                players[(int)target].hp -= total_damage;
+                if (players[(int)target].hp <= 0) { players[(int)target].hp = 0; players[(int)target].bad_status = "KO"; }
             }
-            if (x == 1)
+            if (side == 1)
             {
                 // Hitting another enemy ignores the target's defense.
                 total_damage = (enemies[source].base_attack + enemies[source].bonusAttack + (int)(enemies[source].base_attack*enemies[source].portionAttack));
                 if (total_damage < 0) { total_damage = 0; }
-                enemies[(int)y].hp -= total_damage;
-                if (enemies[(int)y].hp <= 0) { enemies[(int)y].hp = 0; enemies[(int)y].bad_status = "KO"; }
+                enemies[(int)target].hp -= total_damage;
+                if (enemies[(int)target].hp <= 0) { enemies[(int)target].hp = 0; enemies[(int)target].bad_status = "KO"; }
             }
 
             return total_damage;

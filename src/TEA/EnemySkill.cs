@@ -57,9 +57,6 @@ namespace TEA
         {
             int hp_consumed = 0;
 
-            // Never used below; status chances are left to InflictStatus.
-            System.Random effect_generator = new System.Random();
-
             if (side_choice == 0)
             {
                 // With attack_bonus 0 the skill only tries to inflict its status and deals no

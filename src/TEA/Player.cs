@@ -72,7 +72,7 @@ namespace TEA
             // start at y = 0, 64, 128 and 192; battle poses use double-width cells (128 x 64)
             // starting at row 256.
             int size = 2;
-            aspect_ratio = (float)(device.Viewport.Width) / (float)device.Viewport.Height;
+            aspect_ratio = (float)device.Viewport.Width / device.Viewport.Height;
             // Face_* and Walk_* share the same sheet rows. Face_* animations do not loop and have
             // 0 extra frames; Walk_* animations loop over 3 extra frames.
             animations.Add("Face_South",new Animation("South",false,120,new Vector2(0, 0),new Vector2(32 *size,32 *size),0,device));
@@ -91,7 +91,7 @@ namespace TEA
             animations.Add("Hit", new Animation("Hit",true,60,new Vector2(32 * size*4,0), new Vector2(32 * size*2, 32 * size), 1, device));
             animations.Add("Helped", new Animation("Helped",true,240,new Vector2(0, 32 * size *4), new Vector2(32 * size * 2, 32 * size), 1, device));
             animations.Add("KO", new Animation("KO", false, 30, new Vector2(32 * size * 4, 32 * size), new Vector2(32 * size * 2, 32 * size), 1, device));
-            move_speed = (float)2;
+            move_speed = 2f;
             // The member's party slot is the party size before it is added, so the first member
             // gets slot 0.
             party_slot = players.Count;
@@ -114,10 +114,10 @@ namespace TEA
             // weapon/armor/ring/necklace, 22 attack sound. Field 15 is not read here. Numbers are
             // parsed with the invariant culture, so the file must use '.' as the decimal
             // separator.
-            name = arr[0].ToString(); hp = int.Parse((arr[1]).ToString(), CultureInfo.InvariantCulture); max_hp = int.Parse((arr[2]).ToString(), CultureInfo.InvariantCulture); mp = int.Parse((arr[3]).ToString(), CultureInfo.InvariantCulture); max_mp = int.Parse((arr[4]).ToString(), CultureInfo.InvariantCulture); base_attack = int.Parse((arr[5]).ToString(), CultureInfo.InvariantCulture); base_defense = int.Parse((arr[6]).ToString(), CultureInfo.InvariantCulture); s_attack = int.Parse((arr[7]).ToString(), CultureInfo.InvariantCulture); s_defense = int.Parse((arr[8]).ToString(), CultureInfo.InvariantCulture);
+            name = arr[0]; hp = int.Parse(arr[1], CultureInfo.InvariantCulture); max_hp = int.Parse(arr[2], CultureInfo.InvariantCulture); mp = int.Parse(arr[3], CultureInfo.InvariantCulture); max_mp = int.Parse(arr[4], CultureInfo.InvariantCulture); base_attack = int.Parse(arr[5], CultureInfo.InvariantCulture); base_defense = int.Parse(arr[6], CultureInfo.InvariantCulture); s_attack = int.Parse(arr[7], CultureInfo.InvariantCulture); s_defense = int.Parse(arr[8], CultureInfo.InvariantCulture);
             // Field 10 feeds both speeds. move_speed keeps the fraction for free walking, while
             // movement_speed truncates it for scripted moves; for example, 2.5 gives 2.
-            resistance = int.Parse(arr[9], CultureInfo.InvariantCulture); move_speed = float.Parse((arr[10]).ToString(), CultureInfo.InvariantCulture); movement_speed = (int)float.Parse((arr[10]).ToString(), CultureInfo.InvariantCulture); level = int.Parse((arr[11]).ToString(), CultureInfo.InvariantCulture); current_experience = int.Parse((arr[12]).ToString(), CultureInfo.InvariantCulture); needed_experience = int.Parse((arr[13]).ToString(), CultureInfo.InvariantCulture); base_experience = needed_experience; animation_path_walk = arr[14].ToString(); figure_shot_path = arr[16].ToString(); model_path = arr[17].ToString(); weapon = new Equip(arr[18].ToString()); armor = new Equip(arr[19].ToString()); ring = new Equip(arr[20].ToString()); necklace = new Equip(arr[21].ToString()); attack_sound = arr[22].ToString();
+            resistance = int.Parse(arr[9], CultureInfo.InvariantCulture); move_speed = float.Parse(arr[10], CultureInfo.InvariantCulture); movement_speed = (int)float.Parse(arr[10], CultureInfo.InvariantCulture); level = int.Parse(arr[11], CultureInfo.InvariantCulture); current_experience = int.Parse(arr[12], CultureInfo.InvariantCulture); needed_experience = int.Parse(arr[13], CultureInfo.InvariantCulture); base_experience = needed_experience; animation_path_walk = arr[14]; figure_shot_path = arr[16]; model_path = arr[17]; weapon = new Equip(arr[18]); armor = new Equip(arr[19]); ring = new Equip(arr[20]); necklace = new Equip(arr[21]); attack_sound = arr[22];
             // Tilts the model slightly on X; Draw applies this before the camera-facing Y
             // rotation.
             rot.X = -0.2f;
@@ -415,7 +415,7 @@ namespace TEA
                     // Each effect must offer a "Toon" technique and LightDirection, World, View,
                     // Projection and Texture parameters, or the lookups here fail.
                     ef.CurrentTechnique = ef.Techniques["Toon"];
-                    ef.Parameters["LightDirection"].SetValue(new Vector3(0, 1, 0));
+                    ef.Parameters["LightDirection"].SetValue(Vector3.Up);
                     // Order: bone, then tilt on X, then turn with the camera on Y, then move to
                     // pos. This way the flat sprite model always faces the orbiting camera.
                     ef.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateRotationY(camera_angle) * Matrix.CreateTranslation(pos));
@@ -471,25 +471,25 @@ namespace TEA
             }
             return player_pos;
         }
-        //! Attack(int source, float x, float y, ref List<Enemy> enemies, ref List<Player> players) is the basic attack of the player.
+        //! Attack(int source, float side, float target, ref List<Enemy> enemies, ref List<Player> players) is the basic attack of the player.
         /**
          * \param source The index of the source of the attack
-         * \param x Determines if it is attacking a player or enemy. 1 = Player, 0 = Enemy.
-         * \param y Determines the target of the attack and is the index of the target.
+         * \param side Determines if it is attacking a player or enemy. 1 = Player, 0 = Enemy.
+         * \param target Determines the target of the attack and is the index of the target.
          * \param enemies The current enemies in play, the function will determine who it is attacking. 
          * \param players Same as the enemy party, except for it uses the Player List.
          */
-        public int Attack(int source, float x, float y, ref  List<Enemy> enemies, ref List<Player> players)
+        public int Attack(int source, float side, float target, ref  List<Enemy> enemies, ref List<Player> players)
         {
             int damage = 0;
-            // x == 1 targets players[y] and x == 0 targets enemies[y]; source always indexes
-            // players. Attack = base + weapon + bonus + base*portion, truncated. Example: 20 + 5 +
+            // side == 1 targets players[target] and side == 0 targets enemies[target]; source
+            // always indexes players. Attack = base + weapon + bonus + base*portion, truncated. Example: 20 + 5 +
             // 0 + (int)(20 * 0.1) = 27 against 10 + 3 + 0 + (int)(10 * 0.2) = 15 gives 12. Damage
             // never goes below 0.
-            if (x == 1) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (players[(int)y].base_defense + players[(int)y].armor.stat_bonus + players[(int)y].bonusDefense + (int)((float)players[(int)y].base_defense * players[(int)y].portionDefense)); if (damage < 0) { damage = 0; } players[(int)y].hp -= damage; if (players[(int)y].hp <= 0) { players[(int)y].hp = 0; players[(int)y].bad_status = "KO"; } }
+            if (side == 1) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (players[(int)target].base_defense + players[(int)target].armor.stat_bonus + players[(int)target].bonusDefense + (int)((float)players[(int)target].base_defense * players[(int)target].portionDefense)); if (damage < 0) { damage = 0; } players[(int)target].hp -= damage; if (players[(int)target].hp <= 0) { players[(int)target].hp = 0; players[(int)target].bad_status = "KO"; } }
             // Enemy defense has no armor term. Reaching below 0 hp clamps to 0 and marks the
             // target KO.
-            if (x == 0) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (enemies[(int)y].base_defense + enemies[(int)y].bonusDefense + (int)((float)enemies[(int)y].base_defense * enemies[(int)y].portionDefense)); if (damage < 0) { damage = 0; } enemies[(int)y].hp -= damage; if (enemies[(int)y].hp <= 0) { enemies[(int)y].hp = 0; enemies[(int)y].bad_status = "KO"; } }
+            if (side == 0) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (enemies[(int)target].base_defense + enemies[(int)target].bonusDefense + (int)((float)enemies[(int)target].base_defense * enemies[(int)target].portionDefense)); if (damage < 0) { damage = 0; } enemies[(int)target].hp -= damage; if (enemies[(int)target].hp <= 0) { enemies[(int)target].hp = 0; enemies[(int)target].bad_status = "KO"; } }
             // The returned value is the damage dealt after clamping, so a blocked hit returns 0.
             return damage;
         }

@@ -174,11 +174,11 @@ namespace TEA
             }
         }
         /// <summary>
-        /// Reads the file_row_&lt;slot&gt; file ("Players" or "SidePlayers"); returns an empty list
+        /// Reads the file_prefix_&lt;slot&gt; file ("Players" or "SidePlayers"); returns an empty list
         /// when it is missing. The loop assumes whole 21-line records, and a short file makes Parse
         /// throw.
         /// </summary>
-        public List<Player> Load(string file_row, int slot, GraphicsDevice gDevice, StorageDeviceManager deviceManager, ref StorageContainer container)
+        public List<Player> Load(string file_prefix, int slot, GraphicsDevice gDevice, StorageDeviceManager deviceManager, ref StorageContainer container)
         {
             List<Player> players = new List<Player>();
 
@@ -198,9 +198,9 @@ namespace TEA
 
                 Directory.CreateDirectory(stagingDirectory);
 
-                if (File.Exists(stagingDirectory + file_row + "_" + slot + ".tea"))
+                if (File.Exists(stagingDirectory + file_prefix + "_" + slot + ".tea"))
                 {
-                    save_path = stagingDirectory + file_row + "_" + slot + ".tea";
+                    save_path = stagingDirectory + file_prefix + "_" + slot + ".tea";
                     reader = new StreamReader(save_path);
 
                     while (!reader.EndOfStream)
