@@ -64,8 +64,8 @@ namespace TEA
         /// </summary>
         public void Update(GameTime gametime, PlayerIndex pIndex, Map map, Map_Handler map_handler, Sound sound, Sound_Handler sound_handler, List<Item> items, List<Player> players, List<Player> side_players, Item_Handler item_handler, List<Equip> equips, Equipment_Handler equipment_handler, List<Tech> techs, List<Magick> magicks, List<StatusEffect> statusEffects, Player_Handler player_handler, Tech_Handler tech_handler, Magick_Handler magick_handler, List<Enemy> enemies, List<Quest> quests, QuestHandler quest_handler, List<Location> locations, LocationHandler location_handler, int[] event_handles, StorageDeviceManager deviceManager, GraphicsDevice device, SaveFile[] files, ref Rectangle screen, ref StorageContainer container)
         {
-            KeyboardState e = Keyboard.GetState();
-            GamePadState x = GamePad.GetState(pIndex);
+            KeyboardState keys = Keyboard.GetState();
+            GamePadState pad = GamePad.GetState(pIndex);
             // Clamping at 0 matters because every input branch tests for timer == 0 exactly.
             timer -= gametime.ElapsedGameTime.Milliseconds;
             if (timer <= 0)
@@ -109,7 +109,7 @@ namespace TEA
             if (timer == 0)
             {
                 // DOWN
-                if (e.IsKeyDown(Keys.Down) || x.DPad.Down == ButtonState.Pressed || x.ThumbSticks.Left.Y < -0.5f)
+                if (keys.IsKeyDown(Keys.Down) || pad.DPad.Down == ButtonState.Pressed || pad.ThumbSticks.Left.Y < -0.5f)
                 {
                     sound.PlaySfx(sound_cursor);
                     // Each limit check below goes one step past the end and then steps back. This
@@ -159,7 +159,7 @@ namespace TEA
                     { screen.Height += 1; }
                 }
                 // UP
-                if (e.IsKeyDown(Keys.Up) || x.DPad.Up == ButtonState.Pressed || x.ThumbSticks.Left.Y > 0.5f)
+                if (keys.IsKeyDown(Keys.Up) || pad.DPad.Up == ButtonState.Pressed || pad.ThumbSticks.Left.Y > 0.5f)
                 {
                     sound.PlaySfx(sound_cursor);
                     // Every state shares the lower bound of 0, so a single clamp is enough for all
@@ -177,7 +177,7 @@ namespace TEA
                     { screen.Height -= 1; }
                 }
                 // RIGHT
-                if (e.IsKeyDown(Keys.Right) || x.DPad.Right == ButtonState.Pressed || x.ThumbSticks.Left.X > 0.5f)
+                if (keys.IsKeyDown(Keys.Right) || pad.DPad.Right == ButtonState.Pressed || pad.ThumbSticks.Left.X > 0.5f)
                 {
                     sound.PlaySfx(sound_cursor);
                     // X is the party member index in most states. In the Config state, X at layer
@@ -212,7 +212,7 @@ namespace TEA
                         pos[layer].X = 1;   
                 }
                 // LEFT
-                if (e.IsKeyDown(Keys.Left) || x.DPad.Left == ButtonState.Pressed || x.ThumbSticks.Left.X < -0.5f)
+                if (keys.IsKeyDown(Keys.Left) || pad.DPad.Left == ButtonState.Pressed || pad.ThumbSticks.Left.X < -0.5f)
                 {
                     sound.PlaySfx(sound_cursor);
                     // Left has one clamp at 0 for every state. Config layer 1 then nudges the
@@ -232,7 +232,7 @@ namespace TEA
                 
 
                 // Enter
-                if (e.IsKeyDown(Keys.Enter) || x.Buttons.A == ButtonState.Pressed)
+                if (keys.IsKeyDown(Keys.Enter) || pad.Buttons.A == ButtonState.Pressed)
                 {
                     // Each check below tests the layer before the step that changes it. Because a
                     // layer-1 action is tested before the layer-0 step that raises the layer, one
@@ -290,8 +290,8 @@ namespace TEA
                           // EndShowStorageDeviceSelector waits for the result of
                           // BeginShowStorageDeviceSelector.
                           IAsyncResult ar = Guide.BeginShowStorageDeviceSelector(PlayerIndex.One, null, null);
-                          StorageDevice result = Guide.EndShowStorageDeviceSelector(ar);
-                          using (container = result.OpenContainer(Main.storagePath))
+                          StorageDevice storageDevice = Guide.EndShowStorageDeviceSelector(ar);
+                          using (container = storageDevice.OpenContainer(Main.storagePath))
                           {
                              // pos[0].Y (0 to 3) is the slot. Each file's name is a prefix, then
                              // the slot number, then ".tea", so slot 2 uses "events_2.tea".
@@ -411,7 +411,7 @@ namespace TEA
                 }
 
                 // Back
-                if (e.IsKeyDown(Keys.Back) || x.Buttons.B == ButtonState.Pressed)
+                if (keys.IsKeyDown(Keys.Back) || pad.Buttons.B == ButtonState.Pressed)
                 {
                     // Back clears the cursor of the current layer before the state changes. After
                     // that it either drops from layer 1 to 0 or leaves to Hub.
@@ -596,7 +596,6 @@ namespace TEA
 
                 items = items.FindAll(delegate(Item i1) { return i1.quantity > 0; }); // Filter items
                 int z = 0;
-                Color c2 = new Color(100, 100, 100);
                 // Sort item page based on item list pos and using grids of 11
                 int round_y = 0;
                 // The list is paged in groups of 11 rows. Y values 0 to 10 give page 0, 11 to 21
@@ -705,7 +704,7 @@ namespace TEA
                 font.Draw(batch, font.medium, "Use/Nl", new Vector2(368, 64), font.color);
 
                 int z = 0;
-                Color c2 = new Color(100, 100, 100);
+                Color color = new Color(100, 100, 100);
                 // Sort item page based on item list pos and using grids of 11
                 int round_y = 0;
                 if (pos[0].Y > 10)
@@ -721,29 +720,29 @@ namespace TEA
                 {
                     if (z < techs.Count)
                     {
-                        c2 = font.color;
+                        color = font.color;
                         if (techs[z].for_menu == true)
                         {
-                            font.Draw(batch, font.medium, techs[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2, 13);
-                            font.Draw(batch, font.medium, "" + techs[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.Draw(batch, font.medium, "+" + techs[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.Draw(batch, font.medium, techs[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.Draw(batch, font.medium, "" + techs[z].level, new Vector2(304, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
+                            font.Draw(batch, font.medium, techs[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color, 13);
+                            font.Draw(batch, font.medium, "" + techs[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.Draw(batch, font.medium, "+" + techs[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.Draw(batch, font.medium, techs[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.Draw(batch, font.medium, "" + techs[z].level, new Vector2(304, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
                         }
                         if (techs[z].for_menu == false)
                         {
-                            font.DrawGray(batch, font.medium, techs[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2, 13);
-                            font.DrawGray(batch, font.medium, "" + techs[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.DrawGray(batch, font.medium, "+" + techs[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.DrawGray(batch, font.medium, techs[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.DrawGray(batch, font.medium, "" + techs[z].level, new Vector2(304, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
+                            font.DrawGray(batch, font.medium, techs[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color, 13);
+                            font.DrawGray(batch, font.medium, "" + techs[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.DrawGray(batch, font.medium, "+" + techs[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.DrawGray(batch, font.medium, techs[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.DrawGray(batch, font.medium, "" + techs[z].level, new Vector2(304, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
                         }
                         // Levels below 6 show progress toward the next level. Any higher level
                         // shows MAX.
                         if (techs[z].level < 6)
-                        { batch.DrawString(font.medium, techs[z].current_xp + "/" + techs[z].needed_xp, new Vector2(368, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2); }
+                        { batch.DrawString(font.medium, techs[z].current_xp + "/" + techs[z].needed_xp, new Vector2(368, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color); }
                         else
-                        { batch.DrawString(font.medium, techs[z].current_xp + "/MAX", new Vector2(368, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2); }
+                        { batch.DrawString(font.medium, techs[z].current_xp + "/MAX", new Vector2(368, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color); }
                     }
                 }
 
@@ -756,10 +755,10 @@ namespace TEA
                 {
                     foreach (Player p in players)
                     {
-                        font.Draw(batch, font.small, 448+192*(p.party_slot/4), 64 + 96 * ((int)p.party_slot)-384*(p.party_slot/4), p.name, font.color);
-                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 80 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Vp: " + p.hp + " / " + p.max_hp, font.color);
-                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 96 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Sp: " + p.mp + " / " + p.max_mp, font.color);
-                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 112 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Lv: " + p.level, font.color);
+                        font.Draw(batch, font.small, 448+192*(p.party_slot/4), 64 + 96 * p.party_slot-384*(p.party_slot/4), p.name, font.color);
+                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 80 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Vp: " + p.hp + " / " + p.max_hp, font.color);
+                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 96 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Sp: " + p.mp + " / " + p.max_mp, font.color);
+                        font.Draw(batch, font.small, 448 + 192 * (p.party_slot / 4), 112 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Lv: " + p.level, font.color);
 
                         int i = 0;
                         foreach (StatusEffect s in p.statuses)
@@ -790,7 +789,7 @@ namespace TEA
                 magicks = magicks.FindAll(delegate(Magick m1) { return m1.level_required <= players[(int)pos[0].X].level; });
 
                 int z = 0;
-                Color c2 = new Color(100, 100, 100);
+                Color color = new Color(100, 100, 100);
                 // Sort item page based on item list pos and using grids of 11
                 int round_y = 0;
                 if (pos[0].Y > 10)
@@ -805,20 +804,20 @@ namespace TEA
                 {
                     if (z < magicks.Count)
                     {
-                        c2 = font.color;
+                        color = font.color;
                         if (magicks[z].for_menu == true)
                         {
-                            font.Draw(batch, font.medium, magicks[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2, 13);
-                            font.Draw(batch, font.medium, "" + magicks[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.Draw(batch, font.medium, "+" + magicks[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.Draw(batch, font.medium, magicks[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
+                            font.Draw(batch, font.medium, magicks[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color, 13);
+                            font.Draw(batch, font.medium, "" + magicks[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.Draw(batch, font.medium, "+" + magicks[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.Draw(batch, font.medium, magicks[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
                         }
                         if (magicks[z].for_menu == false)
                         {
-                            font.DrawGray(batch, font.medium, magicks[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2, 13);
-                            font.DrawGray(batch, font.medium, "" + magicks[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.DrawGray(batch, font.medium, "+" + magicks[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
-                            font.DrawGray(batch, font.medium, magicks[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), c2);
+                            font.DrawGray(batch, font.medium, magicks[z].name, new Vector2(32, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color, 13);
+                            font.DrawGray(batch, font.medium, "" + magicks[z].sp_consumption, new Vector2(160, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.DrawGray(batch, font.medium, "+" + magicks[z].attack_bonus, new Vector2(192, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
+                            font.DrawGray(batch, font.medium, magicks[z].element, new Vector2(240, 96 + 32 * (z - (11 * (round_y))) - 384 * (int)(pos[1].Y / 11)), color);
                         }
                     }
                 }
@@ -831,10 +830,10 @@ namespace TEA
                 {
                     foreach (Player p in players)
                     {
-                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 64 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), p.name, font.color);
-                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 80 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Vp: " + p.hp + " / " + p.max_hp, font.color);
-                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 96 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Sp: " + p.mp + " / " + p.max_mp, font.color);
-                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 112 + 96 * ((int)p.party_slot) - 384 * (p.party_slot / 4), "Lv: " + p.level, font.color);
+                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 64 + 96 * p.party_slot - 384 * (p.party_slot / 4), p.name, font.color);
+                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 80 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Vp: " + p.hp + " / " + p.max_hp, font.color);
+                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 96 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Sp: " + p.mp + " / " + p.max_mp, font.color);
+                        font.Draw(batch, font.small, 320 + 192 * (p.party_slot / 4), 112 + 96 * p.party_slot - 384 * (p.party_slot / 4), "Lv: " + p.level, font.color);
 
                         int i = 0;
                         foreach (StatusEffect s in p.statuses)

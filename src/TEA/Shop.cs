@@ -67,14 +67,14 @@ namespace TEA
             timer = 300;
             quests = new List<Quest>();
 
-            bool add;
+            bool exists;
             //adds unique Quest handles to the main list
             foreach (string quest_handle in supplies)
             {
                 // The board always gets a fresh Quest; its isDone is synced from main_quests on
                 // each Update.
                 quests.Add(new Quest(quest_handle));
-                add = false;
+                exists = false;
 
                 // checks for any exisitng quest in the main list
                 // keeps it out of a save file or new game
@@ -82,12 +82,12 @@ namespace TEA
                 {
                     if(q.name == quest_handle)
                     {
-                        add = true;
+                        exists = true;
                     }
                 }
                 // Supply handles that repeat in one array are each added once to main_quests, but
                 // twice to the board.
-                if(!add)
+                if(!exists)
                     main_quests.Add(new Quest(quest_handle));
             }
         }
@@ -449,28 +449,28 @@ namespace TEA
                 {
                     if (x < quests.Count)
                     {
-                        font.Draw(batch, font.medium, quests[(int)x].name, new Vector2(32, 96 + (32 * (x - (11 * page)))));
+                        font.Draw(batch, font.medium, quests[x].name, new Vector2(32, 96 + (32 * (x - (11 * page)))));
 
-                        if (!quests[(int)x].isDone)
+                        if (!quests[x].isDone)
                         {
                             font.Draw(batch, font.medium, "Progress", new Vector2(192, 96 + (32 * (x - (11 * page)))));
                         }
-                        if (quests[(int)x].isDone)
+                        if (quests[x].isDone)
                         {
-                            if (quests[(int)x].repeatable)
+                            if (quests[x].repeatable)
                                 font.Draw(batch, font.medium, "Finished", new Vector2(192, 96 + (32 * (x - (11 * page)))));
                             else
                                 font.DrawGray(batch, font.medium, "Finished", new Vector2(192, 96 + (32 * (x - (11 * page)))), Color.White);
                         }
 
-                        font.Draw(batch, font.medium, quests[(int)x].itemRequired + "x" + quests[(int)x].numRequired, new Vector2(288, 96 + (32 * (x - (11 * page)))));
+                        font.Draw(batch, font.medium, quests[x].itemRequired + "x" + quests[x].numRequired, new Vector2(288, 96 + (32 * (x - (11 * page)))));
 
                         // A quest may give an item, an equip or both; both draw in the same column
                         // with one rewardQuantity.
-                        if (quests[(int)x].rewardItem != null && quests[(int)x].rewardItem != "")
-                            font.Draw(batch, font.medium, quests[(int)x].rewardItem + "x" + quests[(int)x].rewardQuantity, new Vector2(448, 96 + (32 * (x - (11 * page)))));
-                        if (quests[(int)x].rewardEquip != null && quests[(int)x].rewardEquip != "")
-                            font.Draw(batch, font.medium, quests[(int)x].rewardEquip + "x" + quests[(int)x].rewardQuantity, new Vector2(448, 96 + (32 * (x - (11 * page)))));
+                        if (quests[x].rewardItem != null && quests[x].rewardItem != "")
+                            font.Draw(batch, font.medium, quests[x].rewardItem + "x" + quests[x].rewardQuantity, new Vector2(448, 96 + (32 * (x - (11 * page)))));
+                        if (quests[x].rewardEquip != null && quests[x].rewardEquip != "")
+                            font.Draw(batch, font.medium, quests[x].rewardEquip + "x" + quests[x].rewardQuantity, new Vector2(448, 96 + (32 * (x - (11 * page)))));
                     }
                 }
             }
@@ -495,18 +495,18 @@ namespace TEA
             return main_items;
         }
 
-        public List<Equip> Buy(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gems)
+        public List<Equip> Buy(string item_name, int x, List<Equip> main_equips, Equipment_Handler handler, ref int gems)
         {
-            handler.Add(main_items, item_name, 1);
+            handler.Add(main_equips, item_name, 1);
             gems = gems - equips[x].price_buy;
-            return main_items;
+            return main_equips;
         }
 
-        public List<Equip> Sell(string item_name, int x, List<Equip> main_items, Equipment_Handler handler, ref int gems)
+        public List<Equip> Sell(string item_name, int x, List<Equip> main_equips, Equipment_Handler handler, ref int gems)
         {
-            main_items[x].quantity--;
-            gems = gems + main_items[x].price_sell;
-            return main_items;
+            main_equips[x].quantity--;
+            gems = gems + main_equips[x].price_sell;
+            return main_equips;
         }
 
         /// <summary>
