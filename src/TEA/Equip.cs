@@ -50,10 +50,8 @@ namespace TEA
                 stat_bonus = int.Parse(line[2], System.Globalization.CultureInfo.InvariantCulture);
                 who_can_use = line[3];
                 type = line[4];
-                // ToString on a string returns the same string, so the cell is parsed as it
-                // stands.
-                price_buy = int.Parse(line[5].ToString(), System.Globalization.CultureInfo.InvariantCulture);
-                price_sell = int.Parse(line[6].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                price_buy = int.Parse(line[5], System.Globalization.CultureInfo.InvariantCulture);
+                price_sell = int.Parse(line[6], System.Globalization.CultureInfo.InvariantCulture);
                 r.Close();
             }
         }

@@ -50,7 +50,7 @@ namespace TEA
         /// </summary>
         public void Attach(int equip_slot, int attachment_slot, int player_slot, List<Equip> equips, List<Player> players)
         {
-            if (((attachment_slot == 0 && equips[equip_slot].type == "Weapon") || (attachment_slot == 1 && equips[equip_slot].type == "Armor") || (attachment_slot == 2 && equips[equip_slot].type == "Ring") || (attachment_slot == 3 && equips[equip_slot].type == "Necklace")))
+            if ((attachment_slot == 0 && equips[equip_slot].type == "Weapon") || (attachment_slot == 1 && equips[equip_slot].type == "Armor") || (attachment_slot == 2 && equips[equip_slot].type == "Ring") || (attachment_slot == 3 && equips[equip_slot].type == "Necklace"))
             {
                 if (equips[equip_slot].who_can_use == players[player_slot].name)
                 {

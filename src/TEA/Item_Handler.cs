@@ -49,11 +49,11 @@ namespace TEA
         }
 
         /// <summary>
-        /// side_choice 1 targets players[player_slot] and 0 targets enemies[player_slot]. Any other
+        /// side_choice 1 targets players[target_slot] and 0 targets enemies[target_slot]. Any other
         /// value changes no one, but the item is still spent and its sound played. Returns the HP
         /// change, or the MP change when the item has both.
         /// </summary>
-        public int Use(int side_choice, int item_slot, int player_slot,
+        public int Use(int side_choice, int item_slot, int target_slot,
                        List<Item> items, List<Player> players,
                        List<Enemy> enemies, Sound sound)
         {
@@ -62,34 +62,34 @@ namespace TEA
             {
                 if (items[item_slot].change_hp != 0)
                 {
-                    players[player_slot].hp += items[item_slot].change_hp;
-                    if (players[player_slot].hp > players[player_slot].max_hp)
+                    players[target_slot].hp += items[item_slot].change_hp;
+                    if (players[target_slot].hp > players[target_slot].max_hp)
                     {
-                        players[player_slot].hp = players[player_slot].max_hp;
+                        players[target_slot].hp = players[target_slot].max_hp;
                     }
-                    if (players[player_slot].hp <= 0)
+                    if (players[target_slot].hp <= 0)
                     {
-                        players[player_slot].hp = 0;
-                        players[player_slot].bad_status = "KO";
+                        players[target_slot].hp = 0;
+                        players[target_slot].bad_status = "KO";
                     }
                     value = items[item_slot].change_hp;
                 }
 
                 if (items[item_slot].change_mp != 0)
                 {
-                    players[player_slot].mp += items[item_slot].change_mp;
-                    if (players[player_slot].mp > players[player_slot].max_mp)
+                    players[target_slot].mp += items[item_slot].change_mp;
+                    if (players[target_slot].mp > players[target_slot].max_mp)
                     {
-                        players[player_slot].mp = players[player_slot].max_mp;
+                        players[target_slot].mp = players[target_slot].max_mp;
                     }
-                    if (players[player_slot].mp < 0)
+                    if (players[target_slot].mp < 0)
                     {
-                        players[player_slot].mp = 0;
+                        players[target_slot].mp = 0;
                     }
                     value = items[item_slot].change_mp;
                 }
 
-                foreach (StatusEffect status in players[player_slot].statuses)
+                foreach (StatusEffect status in players[target_slot].statuses)
                 {
                     if (status.name == items[item_slot].status_cure)
                     {
@@ -97,9 +97,9 @@ namespace TEA
                     }
                 }
 
-                if (players[player_slot].bad_status == items[item_slot].status_cure)
+                if (players[target_slot].bad_status == items[item_slot].status_cure)
                 {
-                    players[player_slot].bad_status = null;
+                    players[target_slot].bad_status = null;
                 }
             }
 
@@ -107,34 +107,34 @@ namespace TEA
             {
                 if (items[item_slot].change_hp != 0)
                 {
-                    enemies[player_slot].hp += items[item_slot].change_hp;
-                    if (enemies[player_slot].hp > enemies[player_slot].max_hp)
+                    enemies[target_slot].hp += items[item_slot].change_hp;
+                    if (enemies[target_slot].hp > enemies[target_slot].max_hp)
                     {
-                        enemies[player_slot].hp = enemies[player_slot].max_hp;
+                        enemies[target_slot].hp = enemies[target_slot].max_hp;
                     }
-                    if (enemies[player_slot].hp <= 0)
+                    if (enemies[target_slot].hp <= 0)
                     {
-                        enemies[player_slot].hp = 0;
-                        enemies[player_slot].bad_status = "KO";
+                        enemies[target_slot].hp = 0;
+                        enemies[target_slot].bad_status = "KO";
                     }
                     value = items[item_slot].change_hp;
                 }
 
                 if (items[item_slot].change_mp != 0)
                 {
-                    enemies[player_slot].mp += items[item_slot].change_mp;
-                    if (enemies[player_slot].mp > enemies[player_slot].max_mp)
+                    enemies[target_slot].mp += items[item_slot].change_mp;
+                    if (enemies[target_slot].mp > enemies[target_slot].max_mp)
                     {
-                        enemies[player_slot].mp = enemies[player_slot].max_mp;
+                        enemies[target_slot].mp = enemies[target_slot].max_mp;
                     }
-                    if (enemies[player_slot].mp < 0)
+                    if (enemies[target_slot].mp < 0)
                     {
-                        enemies[player_slot].mp = 0;
+                        enemies[target_slot].mp = 0;
                     }
                     value = items[item_slot].change_mp;
                 }
 
-                foreach (StatusEffect status in enemies[player_slot].statuses)
+                foreach (StatusEffect status in enemies[target_slot].statuses)
                 {
                     if (status.name == items[item_slot].status_cure)
                     {
@@ -142,9 +142,9 @@ namespace TEA
                     }
                 }
 
-                if (enemies[player_slot].bad_status == items[item_slot].status_cure)
+                if (enemies[target_slot].bad_status == items[item_slot].status_cure)
                 {
-                    enemies[player_slot].bad_status = null;
+                    enemies[target_slot].bad_status = null;
                 }
             }
 

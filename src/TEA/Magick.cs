@@ -158,15 +158,15 @@ namespace TEA
 
             foreach (ModelMesh mesh in model.Meshes)
             {
-                foreach (Effect basicEffect in mesh.Effects)
+                foreach (Effect effect in mesh.Effects)
                 {
                     // Set its parameters
-                    basicEffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateTranslation(position));
-                    basicEffect.Parameters["View"].SetValue(Matrix.CreateLookAt(camera_pos, lookat_pos, Vector3.Up));
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateTranslation(position));
+                    effect.Parameters["View"].SetValue(Matrix.CreateLookAt(camera_pos, lookat_pos, Vector3.Up));
                     // The 1 to 2000 depth range matches Bullet.Draw, so spells and bullets share
                     // one depth scale.
-                    basicEffect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45f), aspect_ratio, 1f, 2000f));
-                    basicEffect.Parameters["Texture"].SetValue(current_tex);
+                    effect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45f), aspect_ratio, 1f, 2000f));
+                    effect.Parameters["Texture"].SetValue(current_tex);
                 }
 
                 mesh.Draw();

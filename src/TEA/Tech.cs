@@ -58,7 +58,7 @@ namespace TEA
         /// </summary>
         public int Use(int side_choice, int source_slot, int target_slot, ref List<Player> players, ref List<Enemy> enemies, Sound sound)
         {
-            int temp = 0;
+            int damage = 0;
 
             if (side_choice == 1)
             {
@@ -69,24 +69,24 @@ namespace TEA
                         // Player targets subtract armor.stat_bonus as well, a term enemy targets
                         // don't have. The fractional parts are truncated to int separately before
                         // being summed.
-                        temp = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack) - players[target_slot].base_defense - players[target_slot].armor.stat_bonus - players[target_slot].bonusDefense - (int)(players[target_slot].base_defense * players[target_slot].portionDefense);
+                        damage = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack) - players[target_slot].base_defense - players[target_slot].armor.stat_bonus - players[target_slot].bonusDefense - (int)(players[target_slot].base_defense * players[target_slot].portionDefense);
 
                         // Damage never goes negative, so a weak hit can't heal the target.
-                        if (temp < 0)
+                        if (damage < 0)
                         {
-                            temp = 0;
+                            damage = 0;
                         }
-                        players[target_slot].hp -= temp;
+                        players[target_slot].hp -= damage;
                     }
-                    // Healing ignores defense. temp holds the unclamped amount, so it can exceed
+                    // Healing ignores defense. damage holds the unclamped amount, so it can exceed
                     // what was actually restored.
                     if (usage == 1)
                     {
                         players[target_slot].hp += attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
-                        temp = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
+                        damage = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
                     }
                     // These clamps also run when usage is neither 0 nor 1. In that case hp is
-                    // unchanged and temp stays 0.
+                    // unchanged and damage stays 0.
                     if (players[target_slot].hp > players[target_slot].max_hp)
                     {
                         players[target_slot].hp = players[target_slot].max_hp;
@@ -123,38 +123,38 @@ namespace TEA
                             // the total is 45. A fire multiplier of 2.0 makes it 90. Against
                             // base_defense 15, bonusDefense 0 and portionDefense 0.2, the result
                             // is 90-15-0-3 = 72.
-                            temp = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].fire) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].fire) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
                         else if (water)
                         {
-                            temp = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].water) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].water) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
                         else if (wind)
                         {
-                            temp = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].wind) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].wind) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
                         else if (earth)
                         {
-                            temp = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].earth) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * enemies[target_slot].earth) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
                         else if ((flying && enemies[target_slot].flying) || (aquatic && enemies[target_slot].aquatic) || (beast && enemies[target_slot].beast) || (reptilian && enemies[target_slot].reptilian) || (insect && enemies[target_slot].insect) || (plant && enemies[target_slot].plant) || (humanoid && enemies[target_slot].humanoid))
                         {
-                            temp = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * 1.5f) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = (int)((attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack)) * 1.5f) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
                         else
                         {
-                            temp = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
+                            damage = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack) - enemies[target_slot].base_defense - enemies[target_slot].bonusDefense - (int)(enemies[target_slot].base_defense * enemies[target_slot].portionDefense);
                         }
 
-                        if (temp < 0)
-                            temp = 0;
+                        if (damage < 0)
+                            damage = 0;
 
-                        enemies[target_slot].hp -= temp;
+                        enemies[target_slot].hp -= damage;
                     }
                     if (usage == 1)
                     {
                         enemies[target_slot].hp += attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
-                        temp = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
+                        damage = attack_bonus + players[source_slot].base_attack + players[source_slot].weapon.stat_bonus + players[source_slot].bonusAttack + (int)(players[source_slot].base_attack * players[source_slot].portionAttack);
                     }
                     if (enemies[target_slot].hp > enemies[target_slot].max_hp)
                     {
@@ -192,7 +192,7 @@ namespace TEA
                 attack_bonus += power_increase;
             }
 
-            return temp;
+            return damage;
         }
 
         public void Draw(Vector3 position, Vector3 lookat_pos, Vector3 camera_pos)
@@ -212,7 +212,7 @@ namespace TEA
                     // A 45 degree field of view with near plane 1 and far plane 2000. The aspect
                     // ratio comes from the viewport size at construction.
                     effect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), aspect_ratio, 1, 2000));
-                    effect.Parameters["Texture"].SetValue((Texture)current_tex);
+                    effect.Parameters["Texture"].SetValue(current_tex);
                 }
                 mesh.Draw();
             }
@@ -222,7 +222,7 @@ namespace TEA
         public Tech(String name, GraphicsDevice graphics)
         {
             // If the viewport is resized later, this stored ratio is not updated.
-            aspect_ratio = (float)graphics.Viewport.Width / (float)graphics.Viewport.Height;
+            aspect_ratio = (float)graphics.Viewport.Width / graphics.Viewport.Height;
             animations.Add("Main", new Animation(true, 60, new Vector2(0, 0), new Vector2(64, 64), 3, graphics));
             scene_time = 1000;
 
