@@ -43,7 +43,7 @@ namespace StarCross
         /// </summary>
         public List<Location> Load(int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
         {
-            List<Location> l = new List<Location>();
+            List<Location> locations = new List<Location>();
             IAsyncResult result = Microsoft.Xna.Framework.GamerServices.Guide.BeginShowStorageDeviceSelector(PlayerIndex.One, null, null);
             StorageDevice device = Microsoft.Xna.Framework.GamerServices.Guide.EndShowStorageDeviceSelector(result);
             using (container = device.OpenContainer(TEA.Main.storagePath))
@@ -57,12 +57,12 @@ namespace StarCross
                     while (!r.EndOfStream)
                     {
                         // Each line is one location name, matching the order written by Save.
-                        l.Add(new Location(r.ReadLine()));
+                        locations.Add(new Location(r.ReadLine()));
                     }
                     r.Close();
                 }
                 container.Dispose();
-                return l;
+                return locations;
             }
         }
     }

@@ -46,7 +46,7 @@ namespace StarCross
         /// </summary>
         public List<Quest> Load(int slot, StorageDeviceManager deviceManager, ref StorageContainer container)
         {
-            List<Quest> item_list = new List<Quest>();
+            List<Quest> quests = new List<Quest>();
 
             IAsyncResult result = Guide.BeginShowStorageDeviceSelector(PlayerIndex.One, null, null);
             StorageDevice device = Guide.EndShowStorageDeviceSelector(result);
@@ -63,13 +63,13 @@ namespace StarCross
                 {
                     // Quests are rebuilt from their names, so only completion is taken from the
                     // file.
-                    item_list.Add(new Quest(read.ReadLine()));
-                    item_list[item_list.Count - 1].isDone = bool.Parse(read.ReadLine());
+                    quests.Add(new Quest(read.ReadLine()));
+                    quests[quests.Count - 1].isDone = bool.Parse(read.ReadLine());
                 }
                 read.Close();
 
                 c.Dispose();
-                return item_list;
+                return quests;
             }
         }
     }

@@ -102,7 +102,7 @@ namespace StarCross
         {
             batch.Draw(tex, new Rectangle(0, 0, 640, 480), Color.White);
 
-            batch.Draw(window.wide_tex, new Rectangle(32, 32, 128, 48), new Color((byte)255,(byte)255,(byte)255,(byte)175));
+            batch.Draw(window.wide_tex, new Rectangle(32, 32, 128, 48), new Color(255, 255, 255, 175));
             // A location without a name is shown as an empty label, so Draw does not fail on a
             // null name.
             font.Draw(batch, font.medium, locations[(int)pos.Y].world_name ?? "", new Vector2(48, 48));

@@ -241,7 +241,7 @@ namespace TEA {
                         currenteffect.CurrentTechnique = currenteffect.Techniques["Toon"];
                     }
 
-                    currenteffect.Parameters["LightDirection"].SetValue(new Vector3(0, 1, 0));
+                    currenteffect.Parameters["LightDirection"].SetValue(Vector3.Up);
                     // The model is rotated by the player's camera angle, so it always turns with
                     // the camera.
                     currenteffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(rot.X) * Matrix.CreateRotationY(player.camera_angle) * Matrix.CreateTranslation(pos));
@@ -286,7 +286,6 @@ namespace TEA {
             for (int n = 0; n < movement.Length; n++) {
                 movement[n] = movements.Substring(n, 1);
             }
-            animation_row = animation_row;
             movement_slot = 0;
             movement_speed = int.Parse (line[2], System.Globalization.CultureInfo.InvariantCulture);
             size = new Vector2(int.Parse (line[3], System.Globalization.CultureInfo.InvariantCulture), int.Parse (line[4], System.Globalization.CultureInfo.InvariantCulture));

@@ -235,7 +235,7 @@ namespace TEA
             if (end == false)
             {
                 // Only the keyboard Enter key closes the message; the gamepad is not read.
-                if ((timer == 0 && state.IsKeyDown(Keys.Enter)))
+                if (timer == 0 && state.IsKeyDown(Keys.Enter))
                 {
                     end = true;
                 }

@@ -34,8 +34,6 @@ namespace TEA
             if (timer < 0)
                 timer = 0;
 
-            KeyboardState ks = Keyboard.GetState();
-
             // phase must index a loaded scene; after Unload the list is empty until scenes are
             // added.
             scenes[phase].Update(gametime, pIndex, event_handles);
