@@ -42,20 +42,20 @@ namespace TEA
 
             foreach (ModelMesh mesh in playerBullet.model.Meshes)
             {
-                foreach (Effect basicEffect in mesh.Effects)
+                foreach (Effect effect in mesh.Effects)
                 {
                     // has_effect lives on the shared Structure, so the Toon technique is set on
                     // each effect at the first draw only.
                     if (!playerBullet.has_effect)
                     {
-                        basicEffect.CurrentTechnique = basicEffect.Techniques["Toon"];
+                        effect.CurrentTechnique = effect.Techniques["Toon"];
                     }
 
                     // Set its parameters
-                    basicEffect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(playerBullet.rot.X) * Matrix.CreateRotationY(playerBullet.rot.Y) * Matrix.CreateRotationZ(playerBullet.rot.Z) * Matrix.CreateTranslation(pos));
-                    basicEffect.Parameters["View"].SetValue(Matrix.CreateLookAt(starShip.cameraPos, Vector3.Zero, Vector3.Up));
-                    basicEffect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45f), playerBullet.aspect_ratio, 1f, 2000f));
-                    basicEffect.Parameters["Texture"].SetValue(playerBullet.tex);
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index] * Matrix.CreateRotationX(playerBullet.rot.X) * Matrix.CreateRotationY(playerBullet.rot.Y) * Matrix.CreateRotationZ(playerBullet.rot.Z) * Matrix.CreateTranslation(pos));
+                    effect.Parameters["View"].SetValue(Matrix.CreateLookAt(starShip.cameraPos, Vector3.Zero, Vector3.Up));
+                    effect.Parameters["Projection"].SetValue(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45f), playerBullet.aspect_ratio, 1f, 2000f));
+                    effect.Parameters["Texture"].SetValue(playerBullet.tex);
                     playerBullet.has_texture = true;
                 }
 

@@ -48,7 +48,7 @@ namespace TEA
             reward = xp;
         }
 
-        public void Update(GameTime gametime, StarShip playerShip, int levelType)
+        public void Update(GameTime gametime, StarShip player, int levelType)
         {
             // The timer is in milliseconds. A ship may only fire once it reaches zero.
             timer -= gametime.ElapsedGameTime.Milliseconds;
@@ -85,9 +85,9 @@ namespace TEA
                             }
                             if (weapon == Weapon.Tri)
                             {
-                                bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(1.5f, 0, 3)));
-                                bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(0, 0, 3)));
-                                bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(-1.5f, 0, 3)));
+                                bullets.Add(new Bullet(pos, new Vector3(1.5f, 0, 3)));
+                                bullets.Add(new Bullet(pos, new Vector3(0, 0, 3)));
+                                bullets.Add(new Bullet(pos, new Vector3(-1.5f, 0, 3)));
                             }
                         }
                         // A regular enemy waits 550 ms whether it fired or not.
@@ -161,17 +161,16 @@ namespace TEA
                 }
             }
 
-            // Here playerShip is the Update parameter, the ship being shot at. It is not the field
-            // of the same name, which is reached as this.playerShip below.
+            // player is the ship being shot at; this.playerShip below is this ship's own model.
             foreach (Bullet b in bullets)
             {
-                if (playerShip.box_collision.Intersects(b.box))
+                if (player.box_collision.Intersects(b.box))
                 {
                     b.isDone = true;
-                    playerShip.hp -= 1;
-                    if (playerShip.hp <= 0)
+                    player.hp -= 1;
+                    if (player.hp <= 0)
                     {
-                        playerShip.isDone = true;
+                        player.isDone = true;
                     }
                 }
             }

@@ -28,7 +28,7 @@ namespace TEA
         public bool give_rewards_done;
         public bool give_exp_done;
         public bool done;
-        public Microsoft.Xna.Framework.Graphics.Texture2D menu_tex;
+        public Texture2D menu_tex;
         public int levelType;
         
         public BackDrop bkg;
@@ -342,7 +342,7 @@ namespace TEA
 
                 if (menuTimer == 0)
                 {
-                    if (state.IsKeyDown(Keys.Enter) || (gamepad_state.Buttons.A == (ButtonState.Pressed)))
+                    if (state.IsKeyDown(Keys.Enter) || gamepad_state.Buttons.A == ButtonState.Pressed)
                     {
                         // pos[2].X is the index of the player shown on the results screen; Enter
                         // moves to the next one, with a 300 ms wait between presses.

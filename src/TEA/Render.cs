@@ -35,7 +35,7 @@ namespace TEA
             {
                 // Picks a new sketch texture offset in [0,1) on each axis every 50 ms, which makes
                 // the strokes shimmer.
-                jitter = new Vector2((float)rand.NextDouble() * 1, (float)rand.NextDouble() * 1);
+                jitter = new Vector2((float)rand.NextDouble(), (float)rand.NextDouble());
 
                 time_to_next_jitter = 50;
             }

@@ -421,7 +421,7 @@ namespace TEA
         {
             if (gameType == 0)
             {
-                playerShip = new Structure("Models/MiniShip", "Textures/StarShip", device, new Vector3(0, 0, 0), new Vector3(0, 0, 0),
+                playerShip = new Structure("Models/MiniShip", "Textures/StarShip", device, Vector3.Zero, Vector3.Zero,
                     new Vector3(16, 16, 16));
                 shipBullet = new Structure("Models/bullet", "Textures/BlueLaser",
                     device, Vector3.Zero, Vector3.Zero, new Vector3(4, 4, 4));
@@ -435,7 +435,7 @@ namespace TEA
             }
             if (gameType == 1)
             {
-                playerShip = new Structure("Models/Falcon-1Small", "Textures/RedStarShip", device, new Vector3(0, 0, 0), 
+                playerShip = new Structure("Models/Falcon-1Small", "Textures/RedStarShip", device, Vector3.Zero, 
                     new Vector3(0, 3.15f, 0),
                     new Vector3(16, 16, 16));
                 shipBullet = new Structure("Models/bullet","Textures/BlueLaser",
@@ -450,7 +450,7 @@ namespace TEA
             }
             if (gameType == 2)
             {
-                playerShip = new Structure("Models/Falcon-1Small", "Textures/GreenStarShip", device, new Vector3(0, 0, 0),
+                playerShip = new Structure("Models/Falcon-1Small", "Textures/GreenStarShip", device, Vector3.Zero,
                     new Vector3(0, 3.15f, 0),
                     new Vector3(16, 16, 16));
                 shipBullet = new Structure("Models/bullet", "Textures/BlueLaser",
@@ -535,7 +535,7 @@ namespace TEA
                 {
                     if (weapon == Weapon.Standard)
                     {
-                        bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(0, 0, -6)));
+                        bullets.Add(new Bullet(pos, new Vector3(0, 0, -6)));
                     }
                     if (weapon == Weapon.Duo)
                     {
@@ -547,9 +547,9 @@ namespace TEA
                     {
                         // Three shots from one point. The side shots carry X ±1.5 against -6 along
                         // Z, so they fan out.
-                        bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(-1.5f, 0, -6)));
-                        bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(0, 0, -6)));
-                        bullets.Add(new Bullet(pos + new Vector3(0, 0, 0), new Vector3(1.5f, 0, -6)));
+                        bullets.Add(new Bullet(pos, new Vector3(-1.5f, 0, -6)));
+                        bullets.Add(new Bullet(pos, new Vector3(0, 0, -6)));
+                        bullets.Add(new Bullet(pos, new Vector3(1.5f, 0, -6)));
                     }
                     
                     sound.PlaySfx("Laser");
@@ -583,8 +583,8 @@ namespace TEA
                 b.Draw(shipBullet, this, graphics, device);
             }
             //the ship folks
-            Matrix[] transformsWeapon = new Matrix[playerShip.model.Bones.Count];
-            playerShip.model.CopyAbsoluteBoneTransformsTo(transformsWeapon);
+            Matrix[] transforms = new Matrix[playerShip.model.Bones.Count];
+            playerShip.model.CopyAbsoluteBoneTransformsTo(transforms);
 
             foreach (ModelMesh mesh in playerShip.model.Meshes)
             {
@@ -599,7 +599,7 @@ namespace TEA
                     // Bone transform first, then rotation about X, Y and Z around the model's
                     // origin, then translation to the ship position. Swapping translation earlier
                     // would swing the model around the world origin.
-                    effect.Parameters["World"].SetValue(transformsWeapon[mesh.ParentBone.Index]
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index]
                    * Matrix.CreateRotationX(playerShip.rot.X)
                    * Matrix.CreateRotationY(playerShip.rot.Y)
                    * Matrix.CreateRotationZ(playerShip.rot.Z)
@@ -669,8 +669,8 @@ namespace TEA
         public void Draw(GraphicsDeviceManager graphics, GraphicsDevice device, StarShip player)
         {
             //the ship folks
-            Matrix[] transformsWeapon = new Matrix[playerShip.model.Bones.Count];
-            playerShip.model.CopyAbsoluteBoneTransformsTo(transformsWeapon);
+            Matrix[] transforms = new Matrix[playerShip.model.Bones.Count];
+            playerShip.model.CopyAbsoluteBoneTransformsTo(transforms);
 
             foreach (ModelMesh mesh in playerShip.model.Meshes)
             {
@@ -682,7 +682,7 @@ namespace TEA
                     {
                         effect.CurrentTechnique = effect.Techniques["Toon"];
                     }
-                    effect.Parameters["World"].SetValue(transformsWeapon[mesh.ParentBone.Index]
+                    effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index]
                    * Matrix.CreateRotationX(playerShip.rot.X)
                    * Matrix.CreateRotationY(playerShip.rot.Y)
                    * Matrix.CreateRotationZ(playerShip.rot.Z)
