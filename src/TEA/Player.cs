@@ -486,10 +486,10 @@ namespace TEA
             // always indexes players. Attack = base + weapon + bonus + base*portion, truncated. Example: 20 + 5 +
             // 0 + (int)(20 * 0.1) = 27 against 10 + 3 + 0 + (int)(10 * 0.2) = 15 gives 12. Damage
             // never goes below 0.
-            if (side == 1) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (players[(int)target].base_defense + players[(int)target].armor.stat_bonus + players[(int)target].bonusDefense + (int)((float)players[(int)target].base_defense * players[(int)target].portionDefense)); if (damage < 0) { damage = 0; } players[(int)target].hp -= damage; if (players[(int)target].hp <= 0) { players[(int)target].hp = 0; players[(int)target].bad_status = "KO"; } }
+            if (side == 1) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)(players[source].base_attack * players[source].portionAttack)) - (players[(int)target].base_defense + players[(int)target].armor.stat_bonus + players[(int)target].bonusDefense + (int)(players[(int)target].base_defense * players[(int)target].portionDefense)); if (damage < 0) { damage = 0; } players[(int)target].hp -= damage; if (players[(int)target].hp <= 0) { players[(int)target].hp = 0; players[(int)target].bad_status = "KO"; } }
             // Enemy defense has no armor term. Reaching below 0 hp clamps to 0 and marks the
             // target KO.
-            if (side == 0) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)((float)players[source].base_attack * players[source].portionAttack)) - (enemies[(int)target].base_defense + enemies[(int)target].bonusDefense + (int)((float)enemies[(int)target].base_defense * enemies[(int)target].portionDefense)); if (damage < 0) { damage = 0; } enemies[(int)target].hp -= damage; if (enemies[(int)target].hp <= 0) { enemies[(int)target].hp = 0; enemies[(int)target].bad_status = "KO"; } }
+            if (side == 0) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)(players[source].base_attack * players[source].portionAttack)) - (enemies[(int)target].base_defense + enemies[(int)target].bonusDefense + (int)(enemies[(int)target].base_defense * enemies[(int)target].portionDefense)); if (damage < 0) { damage = 0; } enemies[(int)target].hp -= damage; if (enemies[(int)target].hp <= 0) { enemies[(int)target].hp = 0; enemies[(int)target].bad_status = "KO"; } }
             // The returned value is the damage dealt after clamping, so a blocked hit returns 0.
             return damage;
         }
@@ -928,7 +928,7 @@ namespace TEA
                 // The next threshold grows from the base experience and the previous threshold.
                 // The integer product is divided first. Example: base 100, new level 2, previous
                 // 100 gives 100*2/2 + (int)(100*1.13) = 100 + 113 = 213.
-                needed_experience = (int)(base_experience * level/2 + (float)needed_experience * 1.13f);
+                needed_experience = (int)(base_experience * level/2 + needed_experience * 1.13f);
             }
         }
         //! void Save() saves the class object to External Memory.
