@@ -483,9 +483,9 @@ namespace TEA
         {
             int damage = 0;
             // side == 1 targets players[target] and side == 0 targets enemies[target]; source
-            // always indexes players. Attack = base + weapon + bonus + base*portion, truncated. Example: 20 + 5 +
-            // 0 + (int)(20 * 0.1) = 27 against 10 + 3 + 0 + (int)(10 * 0.2) = 15 gives 12. Damage
-            // never goes below 0.
+            // always indexes players. Attack = base + weapon + bonus + base*portion, truncated.
+            // Example: 20 + 5 + 0 + (int)(20 * 0.1) = 27 against 10 + 3 + 0 + (int)(10 * 0.2) = 15
+            // gives 12. Damage never goes below 0.
             if (side == 1) { damage = (players[source].base_attack + players[source].weapon.stat_bonus + players[source].bonusAttack + (int)(players[source].base_attack * players[source].portionAttack)) - (players[(int)target].base_defense + players[(int)target].armor.stat_bonus + players[(int)target].bonusDefense + (int)(players[(int)target].base_defense * players[(int)target].portionDefense)); if (damage < 0) { damage = 0; } players[(int)target].hp -= damage; if (players[(int)target].hp <= 0) { players[(int)target].hp = 0; players[(int)target].bad_status = "KO"; } }
             // Enemy defense has no armor term. Reaching below 0 hp clamps to 0 and marks the
             // target KO.
